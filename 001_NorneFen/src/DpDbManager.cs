@@ -1,0 +1,219 @@
+using NorneFen.BusinessObjects;
+using NorneFen.Utils;
+using Microsoft.Data.Sqlite;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Text;
+
+namespace NorneFen
+{
+    public class DpDbManager:IDisposable
+    {
+        public delegate void DbOperation(DpEntity dpEntity, String operation);
+        public event DbOperation OnDbOperation;
+
+        private SqliteConnection dbConnection;
+
+        private DpObject databaseConfiguration;
+
+        private object _lock=new object();
+
+
+        public void Insert(DpEntity dpEntity)
+        {
+            lock (this._lock)
+            {
+            new SqliteCommand(dpEntity.GetInsertQuery(), dbConnection).ExecuteNonQuery();
+            var result=(new SqliteCommand("select max(id) from "+ dpEntity.Name, dbConnection).ExecuteScalar());
+            dpEntity.id = Convert.ToInt32(result);
+            this.OnDbOperation?.Invoke(dpEntity, "INSERT");
+            }
+        }
+        public void Update(DpEntity dpEntity)
+        {
+            lock (this._lock)
+            {
+
+            new SqliteCommand(dpEntity.GetUpdateQuery(), dbConnection).ExecuteNonQuery();
+            this.OnDbOperation?.Invoke(dpEntity, "UPDATE");
+            }
+        }
+        public void Delete(DpEntity dpEntity)
+        {
+            new SqliteCommand(dpEntity.GetDeleteQuery(), dbConnection).ExecuteNonQuery();
+            this.OnDbOperation?.Invoke(dpEntity, "DELETE");
+        }
+
+        public void Initialize()
+        {
+            databaseConfiguration = new DpObject();
+            var Samples = new DpArray();
+            databaseConfiguration.SetValue("Samples", Samples);
+            var sample = new DpObject();
+            sample.SetValue("Name", "DolazniDokumentUBL");
+            sample.SetValue("Instance", new DolazniDokumentUBL(null));
+            Samples.AddElement(sample);
+            sample = new DpObject();
+            sample.SetValue("Name", "OdlazniDokumentUBL");
+            sample.SetValue("Instance", new OdlazniDokumentUBL(null));
+            Samples.AddElement(sample);
+            sample = new DpObject();
+            sample.SetValue("Name", "Settings");
+            sample.SetValue("Instance", new Settings(null));
+            Samples.AddElement(sample);
+            sample = new DpObject();
+            sample.SetValue("Name", "Audit");
+            sample.SetValue("Instance", new Audit(null));
+            Samples.AddElement(sample);
+            string targetFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\SefLink";
+            if (!Directory.Exists(targetFolder))
+            {
+                Directory.CreateDirectory(targetFolder);
+            }
+            string custom_fileName = targetFolder + "\\SefLink.db";
+            databaseConfiguration.SetValue("FileName", custom_fileName);
+            String fileName = databaseConfiguration.GetString("FileName");
+
+            bool isNew = !File.Exists(fileName);
+            if (isNew)
+            {
+                // Create new DB
+                dbConnection = new SqliteConnection("Data Source=" + fileName);
+                dbConnection.Open();
+                Samples = databaseConfiguration.GetArray("Samples");
+                StringBuilder stringBuilder = new StringBuilder();
+                foreach (DpObject item in Samples)
+                {
+                    var dpEntity = (DpEntity)(item.GetValue("Instance"));
+                    new SqliteCommand(dpEntity.GetCreateQuery(), dbConnection).ExecuteNonQuery();
+                    stringBuilder.AppendLine(dpEntity.GetCreateQuery());
+                    
+                }
+                File.SetAttributes(fileName, FileAttributes.Hidden);
+            }
+
+            //Opens existing DB
+            else
+            {
+                try
+                {
+                    dbConnection = new SqliteConnection("Data Source=" + fileName);
+                    dbConnection.Open();
+
+                    // check column sent
+                    bool hasIt = false;
+                    bool isInitialized = false;
+                    var checkColumnCommand = dbConnection.CreateCommand();
+                    checkColumnCommand.CommandText = "SELECT name FROM pragma_table_info('DolazniDokumentUBL') WHERE name = 'sent'";
+                    var checkColumnReader = checkColumnCommand.ExecuteReader();
+                    var checkColumnCommand2 = dbConnection.CreateCommand();
+                    checkColumnCommand2.CommandText = "SELECT name FROM pragma_table_info('OdlazniDokumentUBL') WHERE name = 'sent'";
+                    var checkColumnReader2 = checkColumnCommand2.ExecuteReader();
+                    while (checkColumnReader.Read())
+                    {
+                        hasIt = true;
+
+                    }
+                    if (!hasIt)
+                    {
+                        var addColumnCommand1 = dbConnection.CreateCommand();
+                        addColumnCommand1.CommandText = "ALTER TABLE DolazniDokumentUBL ADD COLUMN sent int";
+                        var addColumnReader = addColumnCommand1.ExecuteReader();
+
+                    }
+
+                    while (checkColumnReader2.Read())
+                    {
+                        isInitialized = true;
+
+                    }
+                    if (!isInitialized)
+                    {
+                        var addColumnCommand2 = dbConnection.CreateCommand();
+                        addColumnCommand2.CommandText = "ALTER TABLE OdlazniDokumentUBL ADD COLUMN sent int";
+                        var addColumnReader2 = addColumnCommand2.ExecuteReader();
+
+                    }
+
+                }
+                catch (Exception)
+                {
+
+                }
+            }
+        }
+
+        public void Close()
+        {
+            dbConnection.Close();
+        }
+
+        public List<DpEntity> SelectList(string tableName, string where = null)
+        {
+            var lista = new List<DpEntity>();
+            var selectCommand = dbConnection.CreateCommand();
+            selectCommand.CommandText = $"SELECT * FROM {tableName}" + (where != null ? $" WHERE {where}" : "");
+            SqliteDataReader query = selectCommand.ExecuteReader();
+            while (query.Read())
+            {
+                var entity = GetEntityInstance(tableName);
+                entity.SubmitReader(query);
+                lista.Add(entity);
+               
+            }
+            return lista;
+        }
+        public async Task<List<DpEntity>> SelectListAsync(string tableName, string where = null)
+        {
+            var result = new List<DpEntity>();
+            var selectCommand = dbConnection.CreateCommand();
+            selectCommand.CommandText = $"SELECT * FROM {tableName}" + (where != null ? $" WHERE {where}" : "");
+            SqliteDataReader query = await selectCommand.ExecuteReaderAsync();
+            while (query.Read())
+            {
+                var entity = GetEntityInstance(tableName);
+                entity.SubmitReader(query);
+                result.Add(entity);
+
+            }
+            return result;
+        }
+        private DpEntity GetEntityInstance(string tableName)
+        {
+
+            if (tableName.Equals("DolazniDokumentUBL"))
+            {
+                return new DolazniDokumentUBL(new DpDokument());
+            }
+            if (tableName.Equals("OdlazniDokumentUBL"))
+            {
+                return new OdlazniDokumentUBL(new DpDokument());
+            }
+            if (tableName.Equals("Settings"))
+            {
+                return new Settings(new DpSettings());
+            }
+            if (tableName.Equals("Audit"))
+            {
+                return new Audit(new DpAudit());
+            }
+            return null;
+        }
+        public DataTable SelectDataTable(string query)
+        {
+            var selectCommand = dbConnection.CreateCommand();
+            selectCommand.CommandText = query;
+            SqliteDataReader queryResult = selectCommand.ExecuteReader();
+            var dataTable = new DataTable();
+            dataTable.Load(queryResult);
+            return dataTable;
+        }
+
+        public void Dispose()
+        {
+            dbConnection.Close();
+        }
+
+    }
+}

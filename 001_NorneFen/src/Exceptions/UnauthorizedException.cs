@@ -1,0 +1,9 @@
+using System;
+namespace NorneFen.Exceptions
+{
+    class UnauthorizedException:Exception
+    {
+        public UnauthorizedException()
+        { }
+    }
+}

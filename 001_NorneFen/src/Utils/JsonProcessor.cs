@@ -1,0 +1,192 @@
+using System;
+using System.Linq;
+using System.Text;
+
+namespace NorneFen.Utils
+{
+    public class JsonProcessor
+    {
+        private readonly string jSONstring;
+        private int pointer;
+        private bool isQuoted;
+
+        public JsonProcessor(string jSONstring)
+        {
+            this.jSONstring = jSONstring;
+        }
+
+        public static DpObject GetObjectFromJSON(string JSONstring)
+        {
+            if (JSONstring.Equals("")) return null;
+            JsonProcessor processor = new JsonProcessor(JSONstring);
+            if (processor.GetToken().Equals("{"))
+            {
+                return processor.ParseObject();
+            }
+            return null;
+        }
+
+        public static DpArray GetArrayFromJSON(string JSONstring)
+        {
+            if (JSONstring.Equals("")) return null;
+            JsonProcessor processor = new JsonProcessor(JSONstring);
+            if (processor.GetToken().Equals("["))
+            {
+                return processor.ParseArray();
+            }
+            return null;
+        }
+
+        private DpObject ParseObject()
+        {
+            DpObject dpObject = new DpObject();
+
+            string next = "";
+
+            while(!next.Equals("}"))
+            {
+                string key = GetToken();
+                if (key.Equals("}"))
+                {
+                    next = key;
+                    continue;
+                }
+
+                string colon = GetToken();
+                if (!colon.Equals(":"))
+                {
+                    throw new Exception("Bad syntax at " + pointer);
+                }
+
+                string token = GetToken();
+                object value;
+                if (token.Equals("{"))
+                {
+                    value = ParseObject();
+                }
+                else if (token.Equals("["))
+                {
+                    value = ParseArray();
+                }
+                else
+                {
+                    value = token;
+                    if(!isQuoted && token.ToUpper().Equals("NULL"))
+                    {
+                        value = null;
+                    }
+                }
+                
+                next = GetToken();
+                dpObject.SetAttribute(key, value);
+            }
+            return dpObject;
+        }
+
+        private DpArray ParseArray()
+        {
+            DpArray dpArray = new DpArray();
+            string next = "";
+            while(!next.Equals("]"))
+            {
+                string token = GetToken();
+                if (token.Equals("]"))
+                {
+                    next = token;
+                    continue;
+                }
+
+                object value;
+                if (token.Equals("{"))
+                {
+                    value = ParseObject();
+                }
+                else if (token.Equals("["))
+                {
+                    value = ParseArray();
+                }
+                else
+                {
+                    value = token;
+                }
+
+                next = GetToken();
+                dpArray.AddElement(value);
+            }
+            return dpArray;
+        }
+
+        private string GetToken()
+        {
+            if (pointer >= jSONstring.Length) return null;
+
+            StringBuilder current = new StringBuilder();
+            char[] separators = new char[] { '{', '}', '[', ']', ',', ':' };
+            char ch = jSONstring[pointer];
+
+            while (char.IsWhiteSpace(ch))
+            {
+                pointer++;
+                if (pointer == jSONstring.Length) return null;
+                ch = jSONstring[pointer];
+            }
+
+            isQuoted = false;
+
+            if (ch == '"')
+            {
+                isQuoted = true;
+                pointer++;
+                do
+                {
+                    ch = jSONstring[pointer];
+                    if (ch == '\\')
+                    {
+                        pointer++;
+                        ch = jSONstring[pointer];
+                        if (ch == '"')
+                            current.Append(ch);
+                        if (ch == 't')
+                            current.Append('\t');
+                        if (ch == 'r')
+                            current.Append('\r');
+                        if (ch == 'n')
+                            current.Append('\n');
+                        if (ch == '\\')
+                            current.Append(ch);
+                    }
+                    else if (ch == '"')
+                    {
+                        pointer++;
+                        return current.ToString();
+                    }
+                    else
+                    {
+                        current.Append(ch);
+                    }
+                    pointer++;
+                }
+                while (pointer != jSONstring.Length);
+            }
+            else if (separators.Contains(ch))
+            {
+                pointer++;
+                return ch.ToString();
+            }
+            else
+            {
+                current.Append(ch);
+                while (!char.IsWhiteSpace(ch) && !separators.Contains(ch))
+                {
+                    pointer++;
+                    if (pointer == jSONstring.Length) return current.ToString().Trim();
+                    ch = jSONstring[pointer];
+                    if (!separators.Contains(ch)) current.Append(ch);
+                }
+                return current.ToString().Trim();
+            }
+            return null;
+        }
+
+    }
+}
