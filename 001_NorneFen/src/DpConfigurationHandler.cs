@@ -21,8 +21,9 @@ namespace NorneFen
             return value;
         }
 
-        public DpConfigurationHandler()
+        public DpConfigurationHandler(string filepath = null)
         {
+            this.filepath = filepath;
         }
 
         internal bool Load()

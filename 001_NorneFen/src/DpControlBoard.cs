@@ -237,7 +237,8 @@ namespace NorneFen
 
         public void SetConfigFilePath(string filepath)
         {
-            dpConfigurationHandler=new DpConfigurationHandler();
+            dpConfigurationHandler=new DpConfigurationHandler(filepath);
+            dpConfigurationHandler.Load();
         }
 
         internal void SubmitScan(DpFilePool dpFilePool, DpFileScanner dpFileScanner)

@@ -1,4 +1,3 @@
-using NorneFen.Services;
 using Microsoft.Data.Sqlite;
 using System.Data;
 using System.Data.Common;
