@@ -89,7 +89,7 @@ namespace NorneFen
         {
             get
             {
-                return "http://203.0.113.10:5000/api/";
+                return Environment.GetEnvironmentVariable("EDOKS_SERVER") ?? "http://203.0.113.10:5000/api/";
             }
         }
         public string EdoksUser
@@ -125,7 +125,7 @@ namespace NorneFen
         {
             get
             {
-                return "https://efaktura.mfin.gov.rs/";
+                return Environment.GetEnvironmentVariable("SEF_BASE_URL") ?? "https://efaktura.mfin.gov.rs/";
             }
         }
         private DpConfigurationHandler dpConfigurationHandler;
@@ -289,7 +289,7 @@ namespace NorneFen
                     {
                         string responseResult;
                         var outgoingResult=dpSEFHandler.SalesInvoiceUploadUBL(DateTime.Now.Ticks.ToString(),
-                        data1, out responseResult);
+                        output, out responseResult);
                         if (outgoingResult==false)
                         {
                             dokument.statusMsg = responseResult;
@@ -371,13 +371,14 @@ namespace NorneFen
             odlazniDokumentUBL.dokument = dokument;
             dpDbManager.Update(odlazniDokumentUBL);
 
-            var id=((OdlazniDokumentUBL)dpDbManager.SelectList("OdlazniDokumentUBL", "id =(select max(id) from OdlazniDokumentUBL) limit 1").FirstOrDefault()).id.GetValueOrDefault();
+            var id=odlazniDokumentUBL.id.GetValueOrDefault();
             if (id>0)
             {
                 var audit = new DpAudit()
                 {
-                    Date = DpTools.DateToInt(DateTime.Now.ToString()),
+                    Date = DateTime.Now.Ticks,
                     Deleted = 0,
+                    DocumentType = "Outgoing",
                     DocumentId = id,
                     StatusCode = odlazniDokumentUBL.dokument.statusCode.ToString(),
                     StatusMessage = odlazniDokumentUBL.dokument.statusMsg

@@ -59,7 +59,7 @@ namespace NorneFen
         public string GetCompanyName(string pib)
         {
 
-            string url = "http://203.0.113.10:5001/api/nbs/companyInfo/"+pib;
+            string url = (Environment.GetEnvironmentVariable("COMPANY_INFO_URL") ?? "http://203.0.113.10:5001/api/nbs/companyInfo/")+pib;
             HttpClient httpClient1 = new HttpClient();
             var task = httpClient1.GetAsync(url);
             task.Wait();

@@ -144,7 +144,7 @@ namespace NorneFen
             myDokument.fileName = fileName;
 
             // An empty string means the content passed as UBL; the exact text "Error" means it did
-            // not and conversion may be tried; any other text is treated as a different failure.
+            // not and conversion may be tried; any other text (the pib mismatch) is a failure: 500.
             statusMsg = myDokument.SubmitUBL(ublContent, DpControlBoard.Settings.Token, true);
 
             myDokument.receiverName = dpControlBoard.GetReceiverName(myDokument);
@@ -234,10 +234,7 @@ namespace NorneFen
                         {
                            // outgoing file sucessfully converted to UBL format
 
-                           myDokument.convertedFilePath = dpControlBoard.ConvertedFilesFolder + "To UBL " + fileName + ".xml";
-                           // myDokument.date must already hold a yyyyMMdd value from SubmitUBL,
-                           // because WriteFile takes the year and month from its digits.
-                           WriteFile(convertedFileContent, dpControlBoard.ConvertedFilesFolder, "To UBL " + fileName + ".xml", myDokument.date);
+                           myDokument.convertedFilePath = WriteFile(convertedFileContent, dpControlBoard.ConvertedFilesFolder, "To UBL " + fileName + ".xml", myDokument.date);
 
                            statusMsg = myDokument.SubmitUBL(convertedFileContent, DpControlBoard.Settings.Token, true);
                            myDokument.receiverName = dpControlBoard.GetReceiverName(myDokument);
@@ -248,10 +245,7 @@ namespace NorneFen
                               if (dpControlBoard.SendOutgoingFileToSef)
                               {
                                  string sefResult;
-                                 // This sends ublContent, the original bytes, not
-                                 // convertedFileContent, even though the converted copy was the
-                                 // one that passed validation.
-                                 if (!dpControlBoard.dpSEFHandler.SalesInvoiceUploadUBL(DateTime.Now.Ticks.ToString(), ublContent, out sefResult))
+                                 if (!dpControlBoard.dpSEFHandler.SalesInvoiceUploadUBL(DateTime.Now.Ticks.ToString(), convertedFileContent, out sefResult))
                                  {
                                     // there was a problem with submiting outgoing file to SEF
 
@@ -320,6 +314,12 @@ namespace NorneFen
                      sucess = false;                  
                   }
                }
+               else
+               {
+                  myDokument.statusCode = 500;
+                  myDokument.statusMsg = statusMsg;
+                  sucess = false;
+               }
             }
 
             if (sucess)
@@ -374,12 +374,12 @@ namespace NorneFen
       }
 
       /// <summary>
-      /// date must be a positive yyyyMMdd int; example: 20240305 gives the folder path/2024/03. A
-      /// null or shorter value makes Substring throw.
+      /// date is a yyyyMMdd int; example: 20240305 gives the folder path/2024/03. A null date (a
+      /// file that is not UBL) gives the current year and month. Answers the written file's path.
       /// </summary>
-      public void WriteFile(byte[] content, string path, string name, int? date)
+      public string WriteFile(byte[] content, string path, string name, int? date)
       {
-         string date_string = date.ToString();
+         string date_string = (date ?? DpTools.DateToInt(DateTime.Now.ToString("yyyy-MM-dd"))).ToString();
          string year = date_string.Substring(0, 4);
          string month = date_string.Substring(4, 2);
 
@@ -389,6 +389,7 @@ namespace NorneFen
             System.IO.Directory.CreateDirectory(fullPath);
          }
          System.IO.File.WriteAllBytes(System.IO.Path.Combine(fullPath, name), content);
+         return System.IO.Path.Combine(fullPath, name);
       }
 
       /// <summary>
@@ -397,7 +398,7 @@ namespace NorneFen
       /// </summary>
       public string MoveFile(string pathFrom, string pathTo, string fileName, int? date)
       {
-         string date_string = date.ToString();
+         string date_string = (date ?? DpTools.DateToInt(DateTime.Now.ToString("yyyy-MM-dd"))).ToString();
          string year = date_string.Substring(0, 4);
          string month = date_string.Substring(4, 2);
          string path_to_write = System.IO.Path.Combine(pathTo, year, month);
@@ -413,7 +414,7 @@ namespace NorneFen
 
       public void WriteFileText(string content, string path, string name, int? date)
       {
-         string date_string = date.ToString();
+         string date_string = (date ?? DpTools.DateToInt(DateTime.Now.ToString("yyyy-MM-dd"))).ToString();
          string year = date_string.Substring(0, 4);
          string month = date_string.Substring(4, 2);
 
