@@ -374,12 +374,21 @@ namespace NorneFen
       }
 
       /// <summary>
-      /// date is a yyyyMMdd int; example: 20240305 gives the folder path/2024/03. A null date (a
-      /// file that is not UBL) gives the current year and month. Answers the written file's path.
+      /// The yyyyMMdd text of date; a null date (a file that is not UBL) gives today's, so such a
+      /// file is archived under the current year and month.
+      /// </summary>
+      private static string DateText(int? date)
+      {
+         return (date ?? DpTools.DateToInt(DateTime.Now.ToString("yyyy-MM-dd"))).ToString();
+      }
+
+      /// <summary>
+      /// date is a yyyyMMdd int; example: 20240305 gives the folder path/2024/03. Answers the
+      /// written file's path.
       /// </summary>
       public string WriteFile(byte[] content, string path, string name, int? date)
       {
-         string date_string = (date ?? DpTools.DateToInt(DateTime.Now.ToString("yyyy-MM-dd"))).ToString();
+         string date_string = DateText(date);
          string year = date_string.Substring(0, 4);
          string month = date_string.Substring(4, 2);
 
@@ -398,7 +407,7 @@ namespace NorneFen
       /// </summary>
       public string MoveFile(string pathFrom, string pathTo, string fileName, int? date)
       {
-         string date_string = (date ?? DpTools.DateToInt(DateTime.Now.ToString("yyyy-MM-dd"))).ToString();
+         string date_string = DateText(date);
          string year = date_string.Substring(0, 4);
          string month = date_string.Substring(4, 2);
          string path_to_write = System.IO.Path.Combine(pathTo, year, month);
@@ -414,7 +423,7 @@ namespace NorneFen
 
       public void WriteFileText(string content, string path, string name, int? date)
       {
-         string date_string = (date ?? DpTools.DateToInt(DateTime.Now.ToString("yyyy-MM-dd"))).ToString();
+         string date_string = DateText(date);
          string year = date_string.Substring(0, 4);
          string month = date_string.Substring(4, 2);
 

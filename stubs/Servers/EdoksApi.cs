@@ -95,7 +95,7 @@ namespace Stubs
                 new XElement(StandIn.Cbc + "InvoiceTypeCode", values.GetValueOrDefault("InvoiceTypeCode", "380")),
                 party("AccountingSupplierParty", "Seller"),
                 party("AccountingCustomerParty", "Buyer"));
-            return Results.Text(new XDocument(new XDeclaration("1.0", "utf-8", null), invoice).Declaration + "\n" + invoice, "application/xml");
+            return Results.Text(invoice.ToString(), "application/xml");
         }
 
         private static IResult FromUbl(string text, IFormCollection form)
