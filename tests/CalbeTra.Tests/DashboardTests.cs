@@ -164,13 +164,11 @@ public class DashboardTests : ProgramTest
         Assert.Equal(Strings.Reason2, ((DolazniDokumentUBL)Data.ControlBoard.dpDbManager.SelectList("DolazniDokumentUBL").Single(e => e.id == declined.Id)).dokument.rejectionReason);
         Assert.Equal("Rejected", (await new DpSEFHandler(StandInServer.Url, StandInServer.Druga.SefKey).PurchaseInvoiceInfo(declined.SefId.ToString())).GetString("Status"));
         Assert.Equal(Message.InvoiceAlreadyRejectedMessage, Run(ActionType.Accept, declined));
-        Assert.Equal(Message.FailedToCancelDocuments, DataManagerDecline(Incoming("I-1")));
+        Assert.Equal(Message.FailedToCancelDocuments, Data.RejectOrCancel(new List<DocumentModel> { Incoming("I-1") }, "kasno"));
 
         File.Delete(Incoming("I-1").UBLFile);
         Assert.Equal(string.Format(Message.UBLNotFound, run + "I-1", StandInServer.Prva.Pib), Run(ActionType.SendToAccountant, Incoming("I-1")));
     }
-
-    private string DataManagerDecline(DocumentModel document) => Data.RejectOrCancel(new List<DocumentModel> { document }, "kasno");
 
     [Fact]
     public void IncomingDocumentsAreConvertedIntoTheUsersFormat()
