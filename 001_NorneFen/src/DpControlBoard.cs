@@ -398,10 +398,11 @@ namespace NorneFen
                 if (entity != null)
                 {
                     name=((OdlazniDokumentUBL)entity).dokument.receiverName;
-                    if (string.IsNullOrEmpty(name))
-                    {
-                        name = dpEdoksHandler.GetCompanyName(document.receiverTID);
-                    }
+                }
+                // a document whose pib could not be read has no company to ask the registry for
+                if (string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(document.receiverTID))
+                {
+                    name = dpEdoksHandler.GetCompanyName(document.receiverTID);
                 }
             }
             return name;

@@ -152,6 +152,7 @@ public class BoardTests : IDisposable
         board.dpDbManager.Insert(new DolazniDokumentUBL(new DpDokument { senderTID = "999", senderName = "Iz baze" }));
         Assert.Equal("Iz baze", board.GetSenderName(new DpDokument { senderTID = "999" }));
         Assert.Equal("Vec poznat", board.GetSenderName(new DpDokument { senderTID = "999", senderName = "Vec poznat" }));
+        Assert.Equal(StandInServer.Druga.Name, board.GetReceiverName(new DpDokument { receiverTID = StandInServer.Druga.Pib }));
     }
 
     public void Dispose()
