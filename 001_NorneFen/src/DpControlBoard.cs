@@ -161,6 +161,10 @@ namespace NorneFen
                     dpFileManager = new DpFileManager(ProcessingFilesFolder, SuccFilesFolder, ErrorFilesFolder,this);
 
                 }
+            else
+                {
+                    dpFileManager = null;
+                }
             dpFileScanner = new DpFileScanner(OutgiongFilesFolder,this);
 
             dpSEFHandler = new DpSEFHandler(SEFBaseUrl, SEFApiKey);
@@ -171,7 +175,7 @@ namespace NorneFen
                         
             dpEdoksHandler.Login(EdoksUser, EdoksPass, AppId,
                 Environment.MachineName, Environment.OSVersion.VersionString);
-            dpFileManager.Start();
+            dpFileManager?.Start();
             dpFileScanner.Start();
             isInitialized = true;
             return true;
@@ -181,7 +185,7 @@ namespace NorneFen
         {
             Task taskFileMenager = new Task(() =>
             {
-                dpFileManager.Stop();
+                dpFileManager?.Stop();
             });
             Task taskFileScanner = new Task(() =>
             {
@@ -338,7 +342,7 @@ namespace NorneFen
 
             string filename;
             string filepath;
-            DpTools.DetermineFileNameAndPath(path, out filename, out filepath);
+            DpTools.DetermineFileNameAndPath(dokument.archivePath, out filename, out filepath);
 
             string responseResult;
 
@@ -347,10 +351,14 @@ namespace NorneFen
             if (outgoingResult == false)
             {
                 var resultObject = JsonProcessor.GetObjectFromJSON(responseResult);
-                var eCode = resultObject.GetString("ErrorCode");
+                var eCode = resultObject?.GetString("ErrorCode");
                 if (eCode!=null && eCode=="IssueDateCannotBeDifferentFromTodays")
                 {
                     dokument.statusMsg = "Pogrešan datum fakture.";
+                }
+                else
+                {
+                    dokument.statusMsg = responseResult;
                 }
                 dokument.statusCode = 500;
                 status = false;

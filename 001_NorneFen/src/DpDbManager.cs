@@ -41,8 +41,11 @@ namespace NorneFen
         }
         public void Delete(DpEntity dpEntity)
         {
+            lock (this._lock)
+            {
             new SqliteCommand(dpEntity.GetDeleteQuery(), dbConnection).ExecuteNonQuery();
             this.OnDbOperation?.Invoke(dpEntity, "DELETE");
+            }
         }
 
         public void Initialize()
@@ -104,12 +107,12 @@ namespace NorneFen
                     // check column sent
                     bool hasIt = false;
                     bool isInitialized = false;
-                    var checkColumnCommand = dbConnection.CreateCommand();
+                    using var checkColumnCommand = dbConnection.CreateCommand();
                     checkColumnCommand.CommandText = "SELECT name FROM pragma_table_info('DolazniDokumentUBL') WHERE name = 'sent'";
-                    var checkColumnReader = checkColumnCommand.ExecuteReader();
-                    var checkColumnCommand2 = dbConnection.CreateCommand();
+                    using var checkColumnReader = checkColumnCommand.ExecuteReader();
+                    using var checkColumnCommand2 = dbConnection.CreateCommand();
                     checkColumnCommand2.CommandText = "SELECT name FROM pragma_table_info('OdlazniDokumentUBL') WHERE name = 'sent'";
-                    var checkColumnReader2 = checkColumnCommand2.ExecuteReader();
+                    using var checkColumnReader2 = checkColumnCommand2.ExecuteReader();
                     while (checkColumnReader.Read())
                     {
                         hasIt = true;
@@ -117,9 +120,9 @@ namespace NorneFen
                     }
                     if (!hasIt)
                     {
-                        var addColumnCommand1 = dbConnection.CreateCommand();
+                        using var addColumnCommand1 = dbConnection.CreateCommand();
                         addColumnCommand1.CommandText = "ALTER TABLE DolazniDokumentUBL ADD COLUMN sent int";
-                        var addColumnReader = addColumnCommand1.ExecuteReader();
+                        using var addColumnReader = addColumnCommand1.ExecuteReader();
 
                     }
 
@@ -130,16 +133,17 @@ namespace NorneFen
                     }
                     if (!isInitialized)
                     {
-                        var addColumnCommand2 = dbConnection.CreateCommand();
+                        using var addColumnCommand2 = dbConnection.CreateCommand();
                         addColumnCommand2.CommandText = "ALTER TABLE OdlazniDokumentUBL ADD COLUMN sent int";
-                        var addColumnReader2 = addColumnCommand2.ExecuteReader();
+                        using var addColumnReader2 = addColumnCommand2.ExecuteReader();
 
                     }
 
                 }
                 catch (Exception)
                 {
-
+                    // an old database that can't be opened or given the sent columns is not used
+                    throw;
                 }
             }
         }
@@ -154,7 +158,7 @@ namespace NorneFen
             var lista = new List<DpEntity>();
             var selectCommand = dbConnection.CreateCommand();
             selectCommand.CommandText = $"SELECT * FROM {tableName}" + (where != null ? $" WHERE {where}" : "");
-            SqliteDataReader query = selectCommand.ExecuteReader();
+            using SqliteDataReader query = selectCommand.ExecuteReader();
             while (query.Read())
             {
                 var entity = GetEntityInstance(tableName);
@@ -169,7 +173,7 @@ namespace NorneFen
             var result = new List<DpEntity>();
             var selectCommand = dbConnection.CreateCommand();
             selectCommand.CommandText = $"SELECT * FROM {tableName}" + (where != null ? $" WHERE {where}" : "");
-            SqliteDataReader query = await selectCommand.ExecuteReaderAsync();
+            using SqliteDataReader query = await selectCommand.ExecuteReaderAsync();
             while (query.Read())
             {
                 var entity = GetEntityInstance(tableName);

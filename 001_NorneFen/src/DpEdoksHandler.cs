@@ -53,6 +53,7 @@ namespace NorneFen
             task.Wait();
             var task2 = task.Result.Content.ReadAsStringAsync();
             task2.Wait();
+            StatusCheck(task.Result.StatusCode);
             appId = task2.Result;
         }
 

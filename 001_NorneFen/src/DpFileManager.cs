@@ -162,9 +162,9 @@ namespace NorneFen
                   {
                      // there was a problem with submiting outgoing file to SEF
 
-                     string errorCode = JsonProcessor.GetObjectFromJSON(sefResult).GetString("ErrorCode");
-                     // Only these two codes set a message; any other error code keeps whatever
-                     // statusMsg SubmitUBL left.
+                     // A reply without an ErrorCode (an empty one too) is an unknown error; any
+                     // other error code keeps SEF's reply as the message.
+                     string errorCode = JsonProcessor.GetObjectFromJSON(sefResult)?.GetString("ErrorCode");
                      switch (errorCode)
                      {
                         case "IssueDateCannotBeDifferentFromTodays":
@@ -172,6 +172,9 @@ namespace NorneFen
                            break;
                         case null:
                            myDokument.statusMsg = "Nepoznata greška";
+                           break;
+                        default:
+                           myDokument.statusMsg = sefResult;
                            break;
                      }
 
@@ -249,7 +252,7 @@ namespace NorneFen
                                  {
                                     // there was a problem with submiting outgoing file to SEF
 
-                                    string errorCode = JsonProcessor.GetObjectFromJSON(sefResult).GetString("ErrorCode");
+                                    string errorCode = JsonProcessor.GetObjectFromJSON(sefResult)?.GetString("ErrorCode");
                                     switch (errorCode)
                                     {
                                        case "IssueDateCannotBeDifferentFromTodays":
@@ -257,6 +260,9 @@ namespace NorneFen
                                           break;
                                        case null:
                                           myDokument.statusMsg = "Nepoznata greška";
+                                          break;
+                                       default:
+                                          myDokument.statusMsg = sefResult;
                                           break;
                                     }
 

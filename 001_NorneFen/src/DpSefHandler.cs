@@ -28,9 +28,8 @@ namespace NorneFen
       /// </summary>
       public int CheckApiKey()
       {
-         // The slash format follows the current culture's date separator, so the query date may
-         // differ between machines.
-         string sDate = DateTime.Now.ToString("yyyy/MM/dd");
+         // The invariant culture keeps the slashes on every machine.
+         string sDate = DateTime.Now.ToString("yyyy/MM/dd", System.Globalization.CultureInfo.InvariantCulture);
          string fullSefPath = sEFBaseUrl + "api/publicApi/sales-invoice/changes?date=" + sDate;
 
          // Each call creates its own HttpClient and never disposes it, so connections are not
@@ -287,9 +286,9 @@ namespace NorneFen
          byte[] binaryResponse = task2.Result;
          string jsonResponse = System.Text.Encoding.UTF8.GetString(binaryResponse);
 
-         // Any non-success status, not only 400, leads to a storno attempt, and the first reply
-         // body is dropped.
-         if (!response.IsSuccessStatusCode)
+         // Only a bad request (the buyer has decided) leads to a storno attempt; any other error
+         // reply is returned as it is.
+         if (response.StatusCode == HttpStatusCode.BadRequest)
          {
             return SalesInvoiceStorno(invoiceId, rejectionReason);
          }

@@ -24,11 +24,15 @@ namespace NorneFen
 
       public void Start()
       {
+         // Set before the thread starts, so a Stop that follows at once finds the unit running
+         // and waits for Run to end.
+         isRunning = true;
+         stopSemaphore = new Semaphore(0, 1);
          Thread newOneThread = new Thread(Run);
          newOneThread.Start();
       }
 
-      internal void Stop()
+      public void Stop()
       {
          if (!isRunning)
          {
@@ -47,10 +51,6 @@ namespace NorneFen
       public virtual void Run()
       {
          myThread = Thread.CurrentThread;
-         isRunning = true;
-         // Created on the worker thread, so a Stop called before Run begins finds isRunning false
-         // and returns at once.
-         stopSemaphore = new Semaphore(0, 1);
 
          try
          {
@@ -81,7 +81,15 @@ namespace NorneFen
                {
                   System.Console.WriteLine("Processing...");
 
-                  DoLoop();
+                  // A pass that throws is logged, and the loop goes on with the next one.
+                  try
+                  {
+                     DoLoop();
+                  }
+                  catch (Exception e)
+                  {
+                     Console.WriteLine(e.ToString());
+                  }
                }
             }
          }

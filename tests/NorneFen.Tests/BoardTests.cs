@@ -65,7 +65,11 @@ public class BoardTests : IDisposable
     {
         var board = StartBoard(StandInServer.Prva, 1, 1);
         Assert.False(string.IsNullOrEmpty(DpEdoksHandler.token));
+        // the first pass fails, with no PDF folder yet; the next one writes the table
+        Directory.Delete(settings.PdfFolder);
         board.Start();
+        Thread.Sleep(500);
+        Directory.CreateDirectory(settings.PdfFolder);
         var tsv = settings.PdfFolder + "OdlazniDokumentUBL.tsv";
         var until = DateTime.Now.AddSeconds(10);
         while (!File.Exists(tsv) && DateTime.Now < until)
@@ -75,6 +79,10 @@ public class BoardTests : IDisposable
         board.SetConfig(settings);
         Drop("inv.xml", TestData.Invoice("E1-1", StandInServer.Prva.Pib, StandInServer.Druga.Pib));
         Assert.Equal(200, WaitForDocuments(1)[0].statusCode);
+
+        // without a folder for sent files no file manager starts, and the board still restarts
+        settings.OutSentFolder = null;
+        board.SetConfig(settings);
     }
 
     [Fact]
@@ -127,6 +135,19 @@ public class BoardTests : IDisposable
         Assert.Equal((100, 101), (ready.dokument.statusCode, plain.dokument.statusCode));
         Assert.Contains("/notsent/", ready.dokument.archivePath);
 
+        // SEF refusing the API key with an empty reply
+        var handler = board.dpSEFHandler;
+        board.dpSEFHandler = new DpSEFHandler(StandInServer.Url, "wrong");
+        Assert.False(board.SlanjeNaSEF(ready));
+        Assert.Equal(500, ready.dokument.statusCode);
+        DpControlBoard.Settings.AutoSendToSEF = 1;
+        var refused = settings.ProcessedFolder + "refused.xml";
+        File.WriteAllText(refused, TestData.Invoice("E2-7", StandInServer.Prva.Pib, StandInServer.Druga.Pib));
+        board.dpFileManager.ProcessFilePool(new DpFilePool(new[] { refused }));
+        var unknown = ((OdlazniDokumentUBL)board.dpDbManager.SelectList("OdlazniDokumentUBL", "docNo='E2-7'").Single()).dokument;
+        Assert.Equal((500, "Nepoznata greška"), (unknown.statusCode, unknown.statusMsg));
+        board.dpSEFHandler = handler;
+
         Assert.True(board.SlanjeNaSEF(ready));
         var sent = (OdlazniDokumentUBL)board.dpDbManager.SelectList("OdlazniDokumentUBL", "id=" + ready.id).Single();
         Assert.Equal(200, sent.dokument.statusCode);
@@ -136,7 +157,6 @@ public class BoardTests : IDisposable
         Assert.Equal(("Outgoing", "200"), (audit.DocumentType, audit.StatusCode));
         Assert.True(audit.Date > DateTime.Today.Ticks);
 
-        DpControlBoard.Settings.AutoSendToSEF = 1;
         Assert.True(board.SlanjeNaEdoks(plain));
         var converted = (OdlazniDokumentUBL)board.dpDbManager.SelectList("OdlazniDokumentUBL", "id=" + plain.id).Single();
         Assert.Equal(200, converted.dokument.statusCode);

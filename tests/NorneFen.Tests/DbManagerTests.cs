@@ -44,6 +44,10 @@ public class DbManagerTests
         foreach (var t in new[] { "OdlazniDokumentUBL", "DolazniDokumentUBL" })
             Assert.Equal(1, db.SelectDataTable($"SELECT name FROM pragma_table_info('{t}') WHERE name = 'sent'").Rows.Count);
         db.Close();
+
+        SqliteConnection.ClearAllPools();
+        File.WriteAllText(file, "not a database, but long enough to be read as one: " + new string('x', 100));
+        Assert.Throws<SqliteException>(() => new DpDbManager().Initialize());
     }
 
     [Fact]
@@ -59,6 +63,20 @@ public class DbManagerTests
         var audit = new Audit(new DpAudit { DocumentId = 3, StatusCode = "200", Date = DateTime.Now.Ticks, DocumentType = "Outgoing", Deleted = 0 });
         foreach (var e in new DpEntity[] { outgoing, incoming, settings, audit })
             db.Insert(e);
+
+        // a new entity from a sample's GetInstance reads a row, as the database's samples are registered
+        using (var c = new SqliteConnection("Data Source=" + Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\SefLink\\SefLink.db"))
+        {
+            c.Open();
+            foreach (var sample in new DpEntity[] { new OdlazniDokumentUBL(null), new DolazniDokumentUBL(null), new Settings(null), new Audit(null) })
+            {
+                using var row = new SqliteCommand("SELECT * FROM " + sample.Name, c).ExecuteReader();
+                row.Read();
+                var read = sample.GetInstance();
+                read.SubmitReader(row);
+                Assert.True(read.id > 0);
+            }
+        }
 
         var o = (OdlazniDokumentUBL)db.SelectList("OdlazniDokumentUBL").Single();
         Assert.Equal(outgoing.id, o.id);

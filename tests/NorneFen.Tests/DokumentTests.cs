@@ -9,10 +9,11 @@ public class DokumentTests
     [Fact]
     public void SubmitUblReadsBareAndEnvelopedInvoices()
     {
-        foreach (var xml in new[] { Bare, TestData.Envelope(Bare) })
+        // the last one as a file saved with a byte order mark
+        foreach (var bytes in new[] { Encoding.UTF8.GetBytes(Bare), Encoding.UTF8.GetBytes(TestData.Envelope(Bare)), Encoding.UTF8.GetPreamble().Concat(Encoding.UTF8.GetBytes(Bare)).ToArray() })
         {
             var d = new DpDokument();
-            Assert.Equal(string.Empty, d.SubmitUBL(Encoding.UTF8.GetBytes(xml), null, true));
+            Assert.Equal(string.Empty, d.SubmitUBL(bytes, null, true));
             Assert.Equal("INV-7", d.docNo);
             Assert.Equal(381, d.docType);
             Assert.Equal(20260305, d.date);

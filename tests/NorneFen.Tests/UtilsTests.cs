@@ -7,8 +7,9 @@ public class UtilsTests
     [Fact]
     public void JsonProcessorReadsObjectsArraysNullsAndEscapes()
     {
-        var o = JsonProcessor.GetObjectFromJSON("{ \"a\" : \"x\\\"y\\n\", \"n\": 12, \"z\": null, \"q\": \"null\", \"in\": {\"k\": [1, \"two\", {\"c\": true}]}, \"e\": [] }");
+        var o = JsonProcessor.GetObjectFromJSON("{ \"a\" : \"x\\\"y\\n\", \"u\": \"Ra\\u010Dun 1\\/2\", \"n\": 12, \"z\": null, \"q\": \"null\", \"in\": {\"k\": [1, \"two\", {\"c\": true}]}, \"e\": [] }");
         Assert.Equal("x\"y\n", o.GetString("a"));
+        Assert.Equal("Račun 1/2", o.GetString("u"));
         Assert.Equal("12", o.GetString("n"));
         Assert.Null(o.GetValue("z"));
         Assert.Equal("null", o.GetString("q"));

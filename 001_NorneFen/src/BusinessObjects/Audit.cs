@@ -73,7 +73,7 @@ namespace NorneFen.BusinessObjects
 
         public override DpEntity GetInstance()
         {
-            return new Audit(audit);
+            return new Audit(new DpAudit());
         }
     }
 }

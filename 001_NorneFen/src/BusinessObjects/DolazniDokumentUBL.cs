@@ -112,7 +112,7 @@ namespace NorneFen.BusinessObjects
 
         public override DpEntity GetInstance()
         {
-            return new DolazniDokumentUBL(dokument);
+            return new DolazniDokumentUBL(new DpDokument());
         }
     }
 }

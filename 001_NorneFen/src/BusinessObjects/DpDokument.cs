@@ -158,8 +158,8 @@ namespace NorneFen.BusinessObjects
             try
             {
                 // The bytes are always decoded as UTF-8, whatever encoding the XML declaration
-                // names.
-                XDocument doc = XDocument.Parse(Encoding.UTF8.GetString(result));
+                // names; a leading byte order mark is dropped.
+                XDocument doc = XDocument.Parse(Encoding.UTF8.GetString(result).TrimStart('\uFEFF'));
                 XElement root = doc.Root;
                 XElement documentBody = root.Element(env + "DocumentBody");
 

@@ -132,7 +132,7 @@ namespace NorneFen.BusinessObjects
 
         public override DpEntity GetInstance()
         {
-            return new OdlazniDokumentUBL();
+            return new OdlazniDokumentUBL(new DpDokument());
         }
     }
 }

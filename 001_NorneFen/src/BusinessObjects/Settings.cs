@@ -172,7 +172,7 @@ namespace NorneFen.BusinessObjects
 
         public override DpEntity GetInstance()
         {
-            return new Settings(this.setting);
+            return new Settings(new DpSettings());
         }
     }
 }

@@ -29,7 +29,7 @@ namespace NorneFen.Utils
          //POST data
          if (binaryBody != null)
          {
-            Stream requestStream = req.GetRequestStream();
+            using Stream requestStream = req.GetRequestStream();
 
             byte[] buffer = new byte[1000];
 
@@ -54,10 +54,15 @@ namespace NorneFen.Utils
          }
          catch (WebException ex)
          {
-            // On a failure with no response, such as a timeout or DNS error, ex.Response is null
-            // and the status line below throws.
+            // A failure with no response, such as a timeout or DNS error, is thrown as it is.
+            if (ex.Response == null)
+            {
+               throw;
+            }
             response = ex.Response;
          }
+         // Disposing the response closes its stream too.
+         using WebResponse disposedResponse = response;
 
          //get the status code
          statusCode = (int)((HttpWebResponse)response).StatusCode;

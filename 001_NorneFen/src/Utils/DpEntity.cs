@@ -35,7 +35,7 @@ namespace NorneFen.Utils
             }
             else if (sample is string)
             {
-                return "\"" + DpTools.EscapeQuotes((string)sample) + "\"";
+                return "'" + DpTools.EscapeQuotes((string)sample) + "'";
             }
             else if (sample is int)
             {

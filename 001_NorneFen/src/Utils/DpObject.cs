@@ -66,7 +66,7 @@ namespace NorneFen.Utils
             }
             if (value is string)
             {
-                return "\"" + value.ToString() + "\"";
+                return "\"" + value.ToString().Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
             }
             return value.ToString();
         }

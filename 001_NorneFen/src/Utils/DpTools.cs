@@ -4,7 +4,7 @@ namespace NorneFen.Utils
     {
         internal static string EscapeQuotes(string sample)
         {
-            return sample.Replace("\"", "\"\"");
+            return sample.Replace("'", "''");
         }
 
         public static int? DateToInt(string value)

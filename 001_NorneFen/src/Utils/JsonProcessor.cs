@@ -19,7 +19,7 @@ namespace NorneFen.Utils
         {
             if (JSONstring.Equals("")) return null;
             JsonProcessor processor = new JsonProcessor(JSONstring);
-            if (processor.GetToken().Equals("{"))
+            if ("{".Equals(processor.GetToken()))
             {
                 return processor.ParseObject();
             }
@@ -30,7 +30,7 @@ namespace NorneFen.Utils
         {
             if (JSONstring.Equals("")) return null;
             JsonProcessor processor = new JsonProcessor(JSONstring);
-            if (processor.GetToken().Equals("["))
+            if ("[".Equals(processor.GetToken()))
             {
                 return processor.ParseArray();
             }
@@ -152,8 +152,17 @@ namespace NorneFen.Utils
                             current.Append('\r');
                         if (ch == 'n')
                             current.Append('\n');
-                        if (ch == '\\')
+                        if (ch == '\\' || ch == '/')
                             current.Append(ch);
+                        if (ch == 'b')
+                            current.Append('\b');
+                        if (ch == 'f')
+                            current.Append('\f');
+                        if (ch == 'u')
+                        {
+                            current.Append((char)Convert.ToInt32(jSONstring.Substring(pointer + 1, 4), 16));
+                            pointer += 4;
+                        }
                     }
                     else if (ch == '"')
                     {

@@ -143,11 +143,12 @@ namespace CalbeTra.BusinessLogic
             }
         }
 
-        /// <summary>Stops the engine's units; the board's own loop ends with its closed database.</summary>
+        /// <summary>Stops the board's own loop, then the engine's units and its database.</summary>
         public void StopEngine()
         {
             if (engineStarted)
             {
+                ControlBoard.Stop();
                 ControlBoard.ShutDown();
                 engineStarted = false;
             }
