@@ -25,6 +25,9 @@ public class LoginTests : ProgramTest
         Assert.Equal(settings.InputPath, settings.UBLInDefaultPath);
         Assert.EndsWith("\\Dolazni dokumenti\\Dolazni dokumenti", settings.UserInDefaultPath);
         Assert.True(Directory.Exists(settings.OutSentFolder));
+        string Target(string shortcut) => File.ReadAllLines(Path.Combine(Home, "Desktop", shortcut))[1];
+        Assert.Equal("URL=file://" + settings.OutputPath, Target("SEF_Odlazni.lnk"));
+        Assert.EndsWith("\\SefLink\\Dolazni dokumenti", Target("SEF_Dolazni.lnk"));
         Assert.Equal((company.User, 0, 1), (settings.Username, settings.FirstLogin, settings.RememberUser));
         Assert.NotEqual(company.Password, settings.Password);
         Assert.Equal(company.Password, CeasarCipher.Decipher(settings.Password, CeasarCipher.MakeKeyFromUserName(company.User)));

@@ -14,7 +14,7 @@ namespace CalbeTra.Controls
 
         public bool IsReadOnly
         {
-            get { return (bool)base.GetValue(IsCheckedProperty); }
+            get { return (bool)base.GetValue(IsReadOnlyProperty); }
             set
             {
                 // Locking hides the tick mark and shows the ReadOnly overlay; the background
@@ -24,18 +24,21 @@ namespace CalbeTra.Controls
                     Checked.Visibility = Visibility.Hidden;
                     ReadOnly.Visibility = Visibility.Visible;
 
-                    base.SetValue(IsCheckedProperty, value);
+                    base.SetValue(IsReadOnlyProperty, value);
                 }
                 else
                 {
                     Checked.Visibility = Visibility.Visible;
                     ReadOnly.Visibility = Visibility.Hidden;
 
-                    base.SetValue(IsCheckedProperty, value);
+                    base.SetValue(IsReadOnlyProperty, value);
                 }
             }
         }
 
+        public static readonly DependencyProperty
+       IsReadOnlyProperty = DependencyProperty.Register(nameof(IsReadOnly),
+          typeof(bool), typeof(FancyCheckbox), new PropertyMetadata(false));
 
         public static readonly DependencyProperty
        IsCheckedProperty = DependencyProperty.Register(nameof(IsChecked),

@@ -102,8 +102,7 @@ namespace CalbeTra.Integration
             CreateFoldersIfDontExist(outgoingfilesFolder, succFilesFolder, errorFilesFolder, convertedFilesFolder, processingFilesFolder);
             CreateFoldersIfDontExist(incomingublFilesFolder, incomingConvertedFilesFolder, pdfFilesFolder);
             File.SetAttributes(processingFilesFolder, FileAttributes.Hidden);
-            CreateDesktopShortcut(outgoingfilesFolder);
-            CreateDesktopShortcut(baseFolderPath + "\\Dolazni dokumenti");
+            CreateDesktopShortcut(baseFolderPath + "\\Dolazni dokumenti", outgoingfilesFolder);
             #endregion
 
             paths["OutgoingFilesFolder"] = outgoingfilesFolder;
@@ -118,7 +117,7 @@ namespace CalbeTra.Integration
             return paths;
         }
 
-        private void CreateDesktopShortcut(string folderPath)
+        private void CreateDesktopShortcut(string incomingFolderPath, string outgoingFolderPath)
         {
             try
             {
@@ -136,12 +135,12 @@ namespace CalbeTra.Integration
                 WshShell shell = new();
                 IWshShortcut shortcut = (IWshShortcut)shell.CreateShortcut(Path.Combine(pathDrektop, "SEF_Dolazni.lnk"));
                 shortcut.IconLocation = Path.Combine(Environment.CurrentDirectory, "doc_in.ico");
-                shortcut.TargetPath = folderPath;
+                shortcut.TargetPath = incomingFolderPath;
                 shortcut.Save();
 
                 IWshShortcut shortcut1 = (IWshShortcut)shell.CreateShortcut(Path.Combine(pathDrektop, "SEF_Odlazni.lnk"));
                 shortcut1.IconLocation = Path.Combine(Environment.CurrentDirectory, "doc_out.ico");
-                shortcut1.TargetPath = folderPath;
+                shortcut1.TargetPath = outgoingFolderPath;
                 shortcut1.Save();
             }
             catch (Exception e)

@@ -46,7 +46,7 @@ namespace CalbeTra.ViewModels
                 {
                     reason2 = false;
                     reason5 = false;
-                    reason = null;
+                    Reason = null;
                 }
             }
         }
@@ -64,7 +64,7 @@ namespace CalbeTra.ViewModels
                 {
                     reason1 = false;
                     reason5 = false;
-                    reason = null;
+                    Reason = null;
                 }
             }
         }
@@ -117,7 +117,7 @@ namespace CalbeTra.ViewModels
         #region Methods
         private void Submit()
         {
-            if (Reason5 && string.IsNullOrEmpty(Reason))
+            if ((Reason5 && string.IsNullOrEmpty(Reason)) || !(Reason1 || Reason2 || Reason3 || Reason4 || Reason5))
             {
                 MessageBox.Show(Message.MandatoryReason);
                 return;

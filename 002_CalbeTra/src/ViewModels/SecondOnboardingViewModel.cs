@@ -70,8 +70,11 @@ namespace CalbeTra.ViewModels
         private void SaveCommandExecute()
         {
             Settings.FirstLogin = 1;
-            DataManager.SaveSetting(Settings);
-            DashboardEvent.Invoke();
+            // Settings that could not be saved keep the onboarding open; SaveSetting logs why.
+            if (DataManager.SaveSetting(Settings))
+            {
+                DashboardEvent.Invoke();
+            }
         }
         #endregion
 
