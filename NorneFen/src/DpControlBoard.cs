@@ -8,7 +8,7 @@ namespace NorneFen
     public class DpControlBoard : DpUnit
     {
         public static DpSettings Settings { get; set; }
-        public string OutgiongFilesFolder
+        public string OutgoingFilesFolder
         {
             get
             {
@@ -165,7 +165,7 @@ namespace NorneFen
                 {
                     dpFileManager = null;
                 }
-            dpFileScanner = new DpFileScanner(OutgiongFilesFolder,this);
+            dpFileScanner = new DpFileScanner(OutgoingFilesFolder,this);
 
             dpSEFHandler = new DpSEFHandler(SEFBaseUrl, SEFApiKey);
             dpEdoksHandler = new DpEdoksHandler(EdoksServer);
@@ -183,7 +183,7 @@ namespace NorneFen
 
         public void ShutDown()
         {
-            Task taskFileMenager = new Task(() =>
+            Task taskFileManager = new Task(() =>
             {
                 dpFileManager?.Stop();
             });
@@ -191,9 +191,9 @@ namespace NorneFen
             {
                 dpFileScanner.Stop();
             });
-            taskFileMenager.Start();
+            taskFileManager.Start();
             taskFileScanner.Start();
-            taskFileMenager.Wait();
+            taskFileManager.Wait();
             taskFileScanner.Wait();
             if (dpDbManager != null)
             {
@@ -212,8 +212,6 @@ namespace NorneFen
             {
                 table = dpDbManager.SelectDataTable("Select * FROM OdlazniDokumentUBL");
             }
-            DateTime now = DateTime.Now;
-            String dateSt = now.ToString("yyyy-MM-dd HH-mm-ss-fff");
             String fileName = "OdlazniDokumentUBL.tsv";
             var builder= new StringBuilder();
             foreach (DataColumn column in table.Columns)
@@ -256,7 +254,7 @@ namespace NorneFen
             bool status=true;
             DpDokument dokument = odlazniDokumentUBL.dokument;
 
-            var data1 = File.ReadAllBytes(odlazniDokumentUBL.dokument.archivePath);
+            var data = File.ReadAllBytes(odlazniDokumentUBL.dokument.archivePath);
 
 
             string filename;
@@ -265,7 +263,7 @@ namespace NorneFen
 
             byte[] output;
             string Result;
-            dpEdoksHandler.ConvertToUbl(data1, out output, filename, out Result, out var statusCode);
+            dpEdoksHandler.ConvertToUbl(data, out output, filename, out Result, out var statusCode);
 
             if (statusCode==-1)
             {

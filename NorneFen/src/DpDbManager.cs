@@ -105,37 +105,37 @@ namespace NorneFen
                     dbConnection.Open();
 
                     // check column sent
-                    bool hasIt = false;
-                    bool isInitialized = false;
-                    using var checkColumnCommand = dbConnection.CreateCommand();
-                    checkColumnCommand.CommandText = "SELECT name FROM pragma_table_info('DolazniDokumentUBL') WHERE name = 'sent'";
-                    using var checkColumnReader = checkColumnCommand.ExecuteReader();
-                    using var checkColumnCommand2 = dbConnection.CreateCommand();
-                    checkColumnCommand2.CommandText = "SELECT name FROM pragma_table_info('OdlazniDokumentUBL') WHERE name = 'sent'";
-                    using var checkColumnReader2 = checkColumnCommand2.ExecuteReader();
-                    while (checkColumnReader.Read())
+                    bool incomingHasSent = false;
+                    bool outgoingHasSent = false;
+                    using var checkIncomingCommand = dbConnection.CreateCommand();
+                    checkIncomingCommand.CommandText = "SELECT name FROM pragma_table_info('DolazniDokumentUBL') WHERE name = 'sent'";
+                    using var checkIncomingReader = checkIncomingCommand.ExecuteReader();
+                    using var checkOutgoingCommand = dbConnection.CreateCommand();
+                    checkOutgoingCommand.CommandText = "SELECT name FROM pragma_table_info('OdlazniDokumentUBL') WHERE name = 'sent'";
+                    using var checkOutgoingReader = checkOutgoingCommand.ExecuteReader();
+                    while (checkIncomingReader.Read())
                     {
-                        hasIt = true;
+                        incomingHasSent = true;
 
                     }
-                    if (!hasIt)
+                    if (!incomingHasSent)
                     {
-                        using var addColumnCommand1 = dbConnection.CreateCommand();
-                        addColumnCommand1.CommandText = "ALTER TABLE DolazniDokumentUBL ADD COLUMN sent int";
-                        using var addColumnReader = addColumnCommand1.ExecuteReader();
+                        using var addIncomingCommand = dbConnection.CreateCommand();
+                        addIncomingCommand.CommandText = "ALTER TABLE DolazniDokumentUBL ADD COLUMN sent int";
+                        using var addIncomingReader = addIncomingCommand.ExecuteReader();
 
                     }
 
-                    while (checkColumnReader2.Read())
+                    while (checkOutgoingReader.Read())
                     {
-                        isInitialized = true;
+                        outgoingHasSent = true;
 
                     }
-                    if (!isInitialized)
+                    if (!outgoingHasSent)
                     {
-                        using var addColumnCommand2 = dbConnection.CreateCommand();
-                        addColumnCommand2.CommandText = "ALTER TABLE OdlazniDokumentUBL ADD COLUMN sent int";
-                        using var addColumnReader2 = addColumnCommand2.ExecuteReader();
+                        using var addOutgoingCommand = dbConnection.CreateCommand();
+                        addOutgoingCommand.CommandText = "ALTER TABLE OdlazniDokumentUBL ADD COLUMN sent int";
+                        using var addOutgoingReader = addOutgoingCommand.ExecuteReader();
 
                     }
 

@@ -33,10 +33,10 @@ namespace NorneFen
             login.SetValue("computerName", computerName);
             login.SetValue("osVersion", osVersion);
             login.SetValue("appId", appId);
-            HttpClient httpClient1 = new HttpClient();
-            HttpContent _Content = new StringContent(login.ToString());
-            _Content.Headers.ContentType = MediaTypeHeaderValue.Parse("application/json");
-            var task = httpClient1.PostAsync(url, _Content);
+            HttpClient httpClient = new HttpClient();
+            HttpContent content = new StringContent(login.ToString());
+            content.Headers.ContentType = MediaTypeHeaderValue.Parse("application/json");
+            var task = httpClient.PostAsync(url, content);
             task.Wait();
             var task2 = task.Result.Content.ReadAsStringAsync();
             task2.Wait();
@@ -48,8 +48,8 @@ namespace NorneFen
         {
 
             string url = edoksUrl + "auth/appID?osVersion=" + osVersion + "&computerName=" + computerName;
-            HttpClient httpClient1 = new HttpClient();
-            var task = httpClient1.GetAsync(url);
+            HttpClient httpClient = new HttpClient();
+            var task = httpClient.GetAsync(url);
             task.Wait();
             var task2 = task.Result.Content.ReadAsStringAsync();
             task2.Wait();
@@ -61,8 +61,8 @@ namespace NorneFen
         {
 
             string url = (Environment.GetEnvironmentVariable("COMPANY_INFO_URL") ?? "http://203.0.113.10:5001/api/nbs/companyInfo/")+pib;
-            HttpClient httpClient1 = new HttpClient();
-            var task = httpClient1.GetAsync(url);
+            HttpClient httpClient = new HttpClient();
+            var task = httpClient.GetAsync(url);
             task.Wait();
             var task2 = task.Result.Content.ReadAsStringAsync();
             task2.Wait();
@@ -84,13 +84,13 @@ namespace NorneFen
         public void ConvertFromUbl(byte[] data, out byte[] output, int format, string filename,out int? statusCode)
         {
             string url = edoksUrl + "files/convert/fromUbl?format=" + format;
-            HttpClient httpClient1 = new HttpClient();
+            HttpClient httpClient = new HttpClient();
             MultipartFormDataContent requestContent = new MultipartFormDataContent("Upload----" + DateTime.Now.ToString(CultureInfo.InvariantCulture));
-            httpClient1.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-            var _content = new StreamContent(new MemoryStream(data));
-            _content.Headers.ContentType = MediaTypeHeaderValue.Parse("application/octet-stream");
-            requestContent.Add(_content, "file", filename);
-            var task = httpClient1.PostAsync(url, requestContent);
+            httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            var fileContent = new StreamContent(new MemoryStream(data));
+            fileContent.Headers.ContentType = MediaTypeHeaderValue.Parse("application/octet-stream");
+            requestContent.Add(fileContent, "file", filename);
+            var task = httpClient.PostAsync(url, requestContent);
             HttpResponseMessage message;
             try
             {
@@ -109,9 +109,8 @@ namespace NorneFen
             message = task.Result;
             var task2 = message.Content.ReadAsByteArrayAsync();
             task2.Wait();
-            var _output=task2.Result;
+            output = task2.Result;
             statusCode = (int)message.StatusCode;
-            output = _output;
 
 
 
@@ -119,13 +118,13 @@ namespace NorneFen
         public void ConvertToUbl(byte[] data, out byte[] output, string filename, out string Result, out int? statusCode)
         {
             string url = edoksUrl + "files/convert/toUbl";
-            HttpClient httpClient1 = new HttpClient();
+            HttpClient httpClient = new HttpClient();
             MultipartFormDataContent requestContent = new MultipartFormDataContent("Upload----" + DateTime.Now.ToString(CultureInfo.InvariantCulture));
-            httpClient1.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-            var _content = new StreamContent(new MemoryStream(data));
-            _content.Headers.ContentType = MediaTypeHeaderValue.Parse("application/xml");
-            requestContent.Add(_content, "file", filename);
-            var task = httpClient1.PostAsync(url, requestContent);
+            httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            var fileContent = new StreamContent(new MemoryStream(data));
+            fileContent.Headers.ContentType = MediaTypeHeaderValue.Parse("application/xml");
+            requestContent.Add(fileContent, "file", filename);
+            var task = httpClient.PostAsync(url, requestContent);
             HttpResponseMessage message;
             Task<byte[]> task2;
             try
@@ -158,18 +157,18 @@ namespace NorneFen
         public string SendToAccountant(byte[] data, string fileName,DpDokument doc)
         {
             string url = edoksUrl + "accountants/sendEmail";
-            HttpClient httpClient1 = new HttpClient();
+            HttpClient httpClient = new HttpClient();
             MultipartFormDataContent requestContent = new MultipartFormDataContent("Upload----" + DateTime.Now.ToString(CultureInfo.InvariantCulture));
-            httpClient1.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-            var _content = new StreamContent(new MemoryStream(data));
-            _content.Headers.ContentType = MediaTypeHeaderValue.Parse("multipart/form-data");
+            httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            var fileContent = new StreamContent(new MemoryStream(data));
+            fileContent.Headers.ContentType = MediaTypeHeaderValue.Parse("multipart/form-data");
             requestContent.Add(new StringContent(doc.sefId.ToString()), "documentID" );
             requestContent.Add(new StringContent(doc.senderTID??string.Empty), "senderTID");
             requestContent.Add(new StringContent(doc.senderName??string.Empty), "senderName");
             requestContent.Add(new StringContent(doc.receiverTID??string.Empty), "receiverTID");
             requestContent.Add(new StringContent(doc.receiverName??string.Empty), "receiverName");
-            requestContent.Add(_content, "file", fileName);
-            var task = httpClient1.PostAsync(url, requestContent);
+            requestContent.Add(fileContent, "file", fileName);
+            var task = httpClient.PostAsync(url, requestContent);
             try
             {
                 task.Wait();

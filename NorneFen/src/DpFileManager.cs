@@ -2,9 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
 using System.Text;
-using System.Transactions;
 using NorneFen.BusinessObjects;
 using NorneFen.Utils;
 
@@ -131,7 +129,7 @@ namespace NorneFen
       {
          foreach (string actFile in sourceFilePool.FileList)
          {
-            Boolean sucess = true;
+            Boolean success = true;
             string statusMsg = null;
 
             DpDokument myDokument = new DpDokument();
@@ -179,7 +177,7 @@ namespace NorneFen
                      }
 
                      myDokument.statusCode = 500;
-                     sucess = false;
+                     success = false;
                   }
                   else
                   {
@@ -201,7 +199,7 @@ namespace NorneFen
                   myDokument.statusMsg  = "Pripremljeno za slanje na SEF";
                   // A file that was not uploaded counts as unsuccessful, so it is archived in the
                   // error folder even when it is valid.
-                  sucess = false;
+                  success = false;
                }
             }
             else
@@ -223,7 +221,7 @@ namespace NorneFen
                      {
                         myDokument.statusCode = 501;     // Connection to conversion endpoint did not work
                         myDokument.statusMsg = convertedFileMessage;
-                        sucess = false;       // did not succede to convert outgoing file
+                        success = false;       // did not succede to convert outgoing file
                      }
                      else
                      {
@@ -231,7 +229,7 @@ namespace NorneFen
                         {
                            myDokument.statusCode = 401;     // Conversion did not work
                            myDokument.statusMsg = convertedFileMessage;
-                           sucess = false;                  // did not succede to convert outgoing file
+                           success = false;                  // did not succede to convert outgoing file
                         }
                         else
                         {
@@ -267,7 +265,7 @@ namespace NorneFen
                                     }
 
                                     myDokument.statusCode = 500;
-                                    sucess = false;
+                                    success = false;
                                  }
                                  else
                                  {
@@ -285,7 +283,7 @@ namespace NorneFen
 
                                  myDokument.statusCode = 100;
                                  myDokument.statusMsg  = "Pripremljeno za slanje na SEF";
-                                 sucess = false;
+                                 success = false;
                               }
                            }
                            else
@@ -296,7 +294,7 @@ namespace NorneFen
 
                                  myDokument.statusCode = 400;
                                  myDokument.statusMsg  = "Neispravan UBL format";
-                                 sucess = false;
+                                 success = false;
                               }
                               else
                               {
@@ -304,7 +302,7 @@ namespace NorneFen
                                  myDokument.statusCode = 500;
                                  myDokument.statusMsg = statusMsg;
 
-                                 sucess                = false;
+                                 success                = false;
                               }
                            }
                         }
@@ -317,18 +315,18 @@ namespace NorneFen
 
                      myDokument.statusCode = 101;
                      myDokument.statusMsg  = "Pripremljeno za slanje na EDEX";
-                     sucess = false;                  
+                     success = false;                  
                   }
                }
                else
                {
                   myDokument.statusCode = 500;
                   myDokument.statusMsg = statusMsg;
-                  sucess = false;
+                  success = false;
                }
             }
 
-            if (sucess)
+            if (success)
             {
                // all went fine so original file should be moved to success folder
                string movedToPath = MoveFile(actFile, dpControlBoard.SuccFilesFolder, fileName, myDokument.date);
@@ -353,13 +351,13 @@ namespace NorneFen
             int odlazniDokumentUBLId = 0;
             // The new row's id is read back as the current maximum id, which assumes no other
             // insert into this table happens between the two calls.
-            DpEntity dp_rez_odl = dpControlBoard.dpDbManager.SelectList(
+            DpEntity lastOutgoing = dpControlBoard.dpDbManager.SelectList(
                           "OdlazniDokumentUBL",
                           "id =(select max(id) from OdlazniDokumentUBL) limit 1").FirstOrDefault();
 
             // This cast throws a NullReferenceException if the select returns nothing; with a row
             // present, a null id becomes 0 and no audit entry is written.
-            odlazniDokumentUBLId = ((OdlazniDokumentUBL)dp_rez_odl).id.GetValueOrDefault();
+            odlazniDokumentUBLId = ((OdlazniDokumentUBL)lastOutgoing).id.GetValueOrDefault();
 
             if (odlazniDokumentUBLId > 0)
             {
@@ -398,7 +396,7 @@ namespace NorneFen
          string year = date_string.Substring(0, 4);
          string month = date_string.Substring(4, 2);
 
-         string fullPath = System.IO.Path.Combine(path, year.ToString(), month.ToString());
+         string fullPath = System.IO.Path.Combine(path, year, month);
          if (!System.IO.Directory.Exists(fullPath))
          {
             System.IO.Directory.CreateDirectory(fullPath);

@@ -10,7 +10,7 @@ namespace NorneFen
     /// </summary>
     public class DpSef : DpUnit
    {
-      private string sEFApiKey;
+      private string sefApiKey;
       private DpControlBoard dpControlBoard;
 
 
@@ -18,9 +18,9 @@ namespace NorneFen
 
       private ArrayList filePoolQueue = new ArrayList();
 
-      public DpSef(string sEFApiKey, DpControlBoard dpControlBoard)
+      public DpSef(string sefApiKey, DpControlBoard dpControlBoard)
       {
-         this.sEFApiKey = sEFApiKey;
+         this.sefApiKey = sefApiKey;
          this.dpControlBoard = dpControlBoard;
       }
 
@@ -57,7 +57,7 @@ namespace NorneFen
 
             foreach (DpDokument dok in dokumenti)
             {
-               if (dok.OperationSussess)
+               if (dok.OperationSuccess)
                {
                   actPool.ReportProcessed(dok.Path);
                }
@@ -71,7 +71,7 @@ namespace NorneFen
       {
          foreach (DpDokument dok in dokumenti)
          {
-            dok.OperationSussess = true;
+            dok.OperationSuccess = true;
          }
       }
 
@@ -80,7 +80,7 @@ namespace NorneFen
          if (path.EndsWith(".json"))
          {
             dokument = new DpDokument {
-               OperationSussess = true,
+               OperationSuccess = true,
                Path = path
             };
             return true;

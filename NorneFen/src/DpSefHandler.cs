@@ -5,7 +5,6 @@ using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text;
 using System.Threading.Tasks;
-using System.Numerics;
 using NorneFen.BusinessObjects;
 using NorneFen.Utils;
 
@@ -13,13 +12,13 @@ namespace NorneFen
 {
     public class DpSEFHandler
    {
-      private string sEFBaseUrl;
-      private string sEFApiKey;
+      private string sefBaseUrl;
+      private string sefApiKey;
 
-      public DpSEFHandler (string sEFBaseUrl, string sEFApiKey)
+      public DpSEFHandler (string sefBaseUrl, string sefApiKey)
       {
-         this.sEFBaseUrl = sEFBaseUrl;
-         this.sEFApiKey = sEFApiKey;
+         this.sefBaseUrl = sefBaseUrl;
+         this.sefApiKey = sefApiKey;
       }
 
       /// <summary>
@@ -30,11 +29,11 @@ namespace NorneFen
       {
          // The invariant culture keeps the slashes on every machine.
          string sDate = DateTime.Now.ToString("yyyy/MM/dd", System.Globalization.CultureInfo.InvariantCulture);
-         string fullSefPath = sEFBaseUrl + "api/publicApi/sales-invoice/changes?date=" + sDate;
+         string fullSefPath = sefBaseUrl + "api/publicApi/sales-invoice/changes?date=" + sDate;
 
          // Each call creates its own HttpClient and never disposes it, so connections are not
          // shared between requests.
-         HttpClient client = new HttpClient { DefaultRequestHeaders = { { "ApiKey", sEFApiKey } } };
+         HttpClient client = new HttpClient { DefaultRequestHeaders = { { "ApiKey", sefApiKey } } };
          Task<HttpResponseMessage> task = client.PostAsync(fullSefPath, null);
          // The blocking Wait wraps network failures in an AggregateException instead of returning
          // a status code.
@@ -45,9 +44,9 @@ namespace NorneFen
 
       public DpArray SalesInvoiceChanges(string date, out string Result)
       {
-         string fullSefPath = sEFBaseUrl + "api/publicApi/sales-invoice/changes?date=" + date;
+         string fullSefPath = sefBaseUrl + "api/publicApi/sales-invoice/changes?date=" + date;
 
-         HttpClient client = new HttpClient { DefaultRequestHeaders = { { "ApiKey", sEFApiKey } } };
+         HttpClient client = new HttpClient { DefaultRequestHeaders = { { "ApiKey", sefApiKey } } };
          Task<HttpResponseMessage> task = client.PostAsync(fullSefPath, null);
          task.Wait();
 
@@ -64,11 +63,11 @@ namespace NorneFen
 
       public async Task<DpArray> SalesInvoiceChangesAsync(string date)
       {
-         string fullSefPath = sEFBaseUrl + "api/publicApi/sales-invoice/changes?date=" + date;
+         string fullSefPath = sefBaseUrl + "api/publicApi/sales-invoice/changes?date=" + date;
 
-         HttpClient client = new HttpClient { DefaultRequestHeaders = { { "ApiKey", sEFApiKey } } };
-         HttpResponseMessage rezult = await client.PostAsync(fullSefPath, null);
-         byte[] binaryResponse = await rezult.Content.ReadAsByteArrayAsync();
+         HttpClient client = new HttpClient { DefaultRequestHeaders = { { "ApiKey", sefApiKey } } };
+         HttpResponseMessage response = await client.PostAsync(fullSefPath, null);
+         byte[] binaryResponse = await response.Content.ReadAsByteArrayAsync();
 
          return JsonProcessor.GetArrayFromJSON(System.Text.Encoding.UTF8.GetString(binaryResponse));
       }
@@ -81,11 +80,11 @@ namespace NorneFen
       {
          try
          {
-            string fullSefPath = sEFBaseUrl + "api/publicApi/sales-invoice/xml?invoiceId=" + InvoiceId;
-            HttpClient client = new HttpClient { DefaultRequestHeaders = { { "ApiKey", sEFApiKey } } };
-            HttpResponseMessage rezult = await client.GetAsync(fullSefPath);
+            string fullSefPath = sefBaseUrl + "api/publicApi/sales-invoice/xml?invoiceId=" + InvoiceId;
+            HttpClient client = new HttpClient { DefaultRequestHeaders = { { "ApiKey", sefApiKey } } };
+            HttpResponseMessage response = await client.GetAsync(fullSefPath);
 
-            byte[] binaryResponse = await rezult.Content.ReadAsByteArrayAsync();
+            byte[] binaryResponse = await response.Content.ReadAsByteArrayAsync();
 
             return binaryResponse;
          }
@@ -101,10 +100,10 @@ namespace NorneFen
       /// </summary>
       public bool SalesInvoiceUploadUBL(string requestId, byte[] ublFileContent, out string Result)
       {
-         string fullSefPath = sEFBaseUrl + "api/publicApi/sales-invoice/ubl/upload?requestId=" + requestId;
+         string fullSefPath = sefBaseUrl + "api/publicApi/sales-invoice/ubl/upload?requestId=" + requestId;
 
          HttpClient client = new HttpClient();
-         client.DefaultRequestHeaders.Add("ApiKey", sEFApiKey);
+         client.DefaultRequestHeaders.Add("ApiKey", sefApiKey);
 
          // A timestamp in the multipart boundary keeps it unique enough per request.
          var httpContent = new MultipartFormDataContent("Upload----" + DateTime.Now.ToString(System.Globalization.CultureInfo.InvariantCulture));
@@ -136,22 +135,22 @@ namespace NorneFen
 
       public async Task<DpObject> SalesInvoiceInfo(string invoiceId)
       {
-         string fullSefPath = sEFBaseUrl + "api/publicApi/sales-invoice?invoiceId=" + invoiceId;
+         string fullSefPath = sefBaseUrl + "api/publicApi/sales-invoice?invoiceId=" + invoiceId;
 
-         HttpClient client = new HttpClient { DefaultRequestHeaders = { { "ApiKey", sEFApiKey } } };
-         HttpResponseMessage rezult = await client.GetAsync(fullSefPath);
-         byte[] binaryResponse = await rezult.Content.ReadAsByteArrayAsync();
+         HttpClient client = new HttpClient { DefaultRequestHeaders = { { "ApiKey", sefApiKey } } };
+         HttpResponseMessage response = await client.GetAsync(fullSefPath);
+         byte[] binaryResponse = await response.Content.ReadAsByteArrayAsync();
 
          return JsonProcessor.GetObjectFromJSON(System.Text.Encoding.UTF8.GetString(binaryResponse));
       }
 
       public async Task<DpObject> PurchaseInvoiceInfo(string invoiceId)
       {
-         string fullSefPath = sEFBaseUrl + "api/publicApi/purchase-invoice?invoiceId=" + invoiceId;
+         string fullSefPath = sefBaseUrl + "api/publicApi/purchase-invoice?invoiceId=" + invoiceId;
 
-         HttpClient client = new HttpClient { DefaultRequestHeaders = { { "ApiKey", sEFApiKey } } };
-         HttpResponseMessage rezult = await client.GetAsync(fullSefPath);
-         byte[] binaryResponse = await rezult.Content.ReadAsByteArrayAsync();
+         HttpClient client = new HttpClient { DefaultRequestHeaders = { { "ApiKey", sefApiKey } } };
+         HttpResponseMessage response = await client.GetAsync(fullSefPath);
+         byte[] binaryResponse = await response.Content.ReadAsByteArrayAsync();
 
          return JsonProcessor.GetObjectFromJSON(System.Text.Encoding.UTF8.GetString(binaryResponse));
       }
@@ -161,9 +160,9 @@ namespace NorneFen
       /// </summary>
       public string PurchaseInvoice(string invoiceId, DpDokument doc)
       {
-         string fullSefPath = sEFBaseUrl + "api/publicApi/purchase-invoice/xml?invoiceId="+ invoiceId;
+         string fullSefPath = sefBaseUrl + "api/publicApi/purchase-invoice/xml?invoiceId="+ invoiceId;
 
-         HttpClient client = new HttpClient { DefaultRequestHeaders = { { "ApiKey", sEFApiKey } } };
+         HttpClient client = new HttpClient { DefaultRequestHeaders = { { "ApiKey", sefApiKey } } };
          Task<HttpResponseMessage> task = client.GetAsync(fullSefPath);
          
          task.Wait();
@@ -181,20 +180,20 @@ namespace NorneFen
       }
       public async Task<string> PurchaseInvoiceAsync(string invoiceId)
       {
-         string fullSefPath = sEFBaseUrl + "api/publicApi/purchase-invoice/xml?invoiceId=" + invoiceId;
+         string fullSefPath = sefBaseUrl + "api/publicApi/purchase-invoice/xml?invoiceId=" + invoiceId;
 
-         HttpClient client = new HttpClient { DefaultRequestHeaders = { { "ApiKey", sEFApiKey } } };
-         HttpResponseMessage task = await client.GetAsync(fullSefPath);
+         HttpClient client = new HttpClient { DefaultRequestHeaders = { { "ApiKey", sefApiKey } } };
+         HttpResponseMessage response = await client.GetAsync(fullSefPath);
 
-         byte[] binaryResponse = await task.Content.ReadAsByteArrayAsync();
+         byte[] binaryResponse = await response.Content.ReadAsByteArrayAsync();
          return System.Text.Encoding.UTF8.GetString(binaryResponse);
       }
 
       public DpArray PurchaseInvoiceChanges(string date)
       {
-         string fullSefPath = sEFBaseUrl + "api/publicApi/purchase-invoice/changes?date=" + date;
+         string fullSefPath = sefBaseUrl + "api/publicApi/purchase-invoice/changes?date=" + date;
 
-         HttpClient client = new HttpClient { DefaultRequestHeaders = { { "ApiKey", sEFApiKey } } };
+         HttpClient client = new HttpClient { DefaultRequestHeaders = { { "ApiKey", sefApiKey } } };
          Task<HttpResponseMessage> task = client.PostAsync(fullSefPath, null);
          task.Wait();
 
@@ -203,13 +202,13 @@ namespace NorneFen
 
          byte[] binaryResponse = task2.Result;
 
-         DpArray i = JsonProcessor.GetArrayFromJSON(System.Text.Encoding.UTF8.GetString(binaryResponse));
+         DpArray changes = JsonProcessor.GetArrayFromJSON(System.Text.Encoding.UTF8.GetString(binaryResponse));
 
          // An empty array stands in for an unparseable reply, so callers can iterate without a
          // null check.
-         if(i != null)
+         if(changes != null)
          {
-            return i;
+            return changes;
          }
          else
          {
@@ -219,27 +218,27 @@ namespace NorneFen
 
       public async Task<DpArray> PurchaseInvoiceChangesAsync(string date)
       {
-         string fullSefPath = sEFBaseUrl + "api/publicApi/purchase-invoice/changes?date=" + date;
+         string fullSefPath = sefBaseUrl + "api/publicApi/purchase-invoice/changes?date=" + date;
 
-         HttpClient client = new HttpClient { DefaultRequestHeaders = { { "ApiKey", sEFApiKey } } };
-         HttpResponseMessage rezult = await client.PostAsync(fullSefPath, null);
-         byte[] binaryResponse = await rezult.Content.ReadAsByteArrayAsync();
+         HttpClient client = new HttpClient { DefaultRequestHeaders = { { "ApiKey", sefApiKey } } };
+         HttpResponseMessage response = await client.PostAsync(fullSefPath, null);
+         byte[] binaryResponse = await response.Content.ReadAsByteArrayAsync();
 
-         DpArray i = JsonProcessor.GetArrayFromJSON(System.Text.Encoding.UTF8.GetString(binaryResponse));
+         DpArray changes = JsonProcessor.GetArrayFromJSON(System.Text.Encoding.UTF8.GetString(binaryResponse));
 
-         return (i == null) ? new DpArray() : i;
+         return (changes == null) ? new DpArray() : changes;
       }
 
       public DpObject AcceptRejectPurchaseInvoice(int invoiceId, string rejectionReason, bool isAccepted)
       {
-         string fullSefPath = sEFBaseUrl + "api/publicApi/purchase-invoice/acceptRejectPurchaseInvoice";
+         string fullSefPath = sefBaseUrl + "api/publicApi/purchase-invoice/acceptRejectPurchaseInvoice";
 
          HttpClient client = new HttpClient();
          // The rejection comment is sent only when rejecting; acceptance always sends an empty
          // string.
          JsonContent content = JsonContent.Create(new { invoiceId = invoiceId, isAccepted = isAccepted, rejectionComment = isAccepted ? string.Empty : rejectionReason });
 
-         client.DefaultRequestHeaders.Add("ApiKey", sEFApiKey);
+         client.DefaultRequestHeaders.Add("ApiKey", sefApiKey);
 
          HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, fullSefPath)
          {
@@ -254,21 +253,19 @@ namespace NorneFen
 
          byte[] binaryResponse = task2.Result;
 
-         DpObject i = JsonProcessor.GetObjectFromJSON(System.Text.Encoding.UTF8.GetString(binaryResponse));
-
-         return i;
+         return JsonProcessor.GetObjectFromJSON(System.Text.Encoding.UTF8.GetString(binaryResponse));
       }
 
       // Odbijanje faktura
       // first try to cancel the invoice, if bad request happens try to "storno" the invoice
       public DpObject CancelSalesInvoice(int invoiceId, string rejectionReason)
       {
-         string fullSefPath = sEFBaseUrl + "api/publicApi/sales-invoice/cancel";
+         string fullSefPath = sefBaseUrl + "api/publicApi/sales-invoice/cancel";
 
          HttpClient client = new HttpClient();
          JsonContent content = JsonContent.Create(new { invoiceId = invoiceId, cancellationComment = rejectionReason });
 
-         client.DefaultRequestHeaders.Add("ApiKey", sEFApiKey);
+         client.DefaultRequestHeaders.Add("ApiKey", sefApiKey);
 
          HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, fullSefPath)
          {
@@ -299,13 +296,13 @@ namespace NorneFen
       // Storno Izlazne Fakture
       public DpObject SalesInvoiceStorno(int invoiceId, string rejectionReason)
       {
-         string fullSefPath = sEFBaseUrl + "api/publicApi/sales-invoice/storno";
+         string fullSefPath = sefBaseUrl + "api/publicApi/sales-invoice/storno";
 
          HttpClient client = new HttpClient();
          // The transaction type is always sent empty; only the comment comes from the caller.
          JsonContent content = JsonContent.Create(new { invoiceId = invoiceId, cTransactionTypeType = string.Empty, commentToUpdate = rejectionReason });
 
-         client.DefaultRequestHeaders.Add("ApiKey", sEFApiKey);
+         client.DefaultRequestHeaders.Add("ApiKey", sefApiKey);
 
          HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, fullSefPath)
          {

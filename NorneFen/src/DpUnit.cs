@@ -118,8 +118,8 @@ namespace NorneFen
          }
       }
 
-      // Wake up the unit after certain mimilisecond interval
-      public void ScheduleWakeUp(int miliseconds)
+      // Wake up the unit after certain millisecond interval
+      public void ScheduleWakeUp(int milliseconds)
       {
          // A newer request cancels the pending one, so only the last wake-up in a burst fires.
          if (scheduledWakeup)
@@ -133,7 +133,7 @@ namespace NorneFen
             // thread.
             wakingUpThread = Thread.CurrentThread;
             scheduledWakeup = true;
-            Thread.Sleep(miliseconds);
+            Thread.Sleep(milliseconds);
             WakeUp();
             scheduledWakeup = false;
          }

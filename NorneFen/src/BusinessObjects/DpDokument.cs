@@ -5,8 +5,6 @@ using System.Data;
 using System.Data.Common;
 using System.IdentityModel.Tokens.Jwt;
 using System.Linq;
-using System.Runtime.CompilerServices;
-using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Xml.Linq;
 
@@ -30,9 +28,9 @@ namespace NorneFen.BusinessObjects
         XNamespace xsi = "http://www.w3.org/2001/XMLSchema-instance";
         XNamespace schemaLocation = "urn:oasis:names:specification:ubl:schema:xsd:Invoice-2 /2.1/maindoc/UBL-Invoice-2.1.xsd";
         private string path;
-        private bool operationSussess;
+        private bool operationSuccess;
         public string Path { get => path; set => path = value; }
-        public bool OperationSussess { get => operationSussess; set => operationSussess = value; }
+        public bool OperationSuccess { get => operationSuccess; set => operationSuccess = value; }
 
         public int? sefId { get => (int?)GetValue("sefId"); set => SetValue("sefId", value); }
         public int? docType { get => (int?)GetValue("docType"); set => SetValue("docType", value); }
@@ -154,7 +152,7 @@ namespace NorneFen.BusinessObjects
         /// </summary>
         public string SubmitUBL(byte[] result, string token, bool outgoing)
         {
-            //Check if the file is UBA wrapped and unwrap it
+            // Check if the invoice is wrapped in the envelope and unwrap it
             try
             {
                 // The bytes are always decoded as UTF-8, whatever encoding the XML declaration

@@ -1,9 +1,6 @@
 using Microsoft.Data.Sqlite;
 using System.Data;
 using System.Data.Common;
-using System.Runtime.CompilerServices;
-using System.Web;
-using static System.Net.Mime.MediaTypeNames;
 
 namespace NorneFen.BusinessObjects
 {

@@ -15,14 +15,11 @@ namespace NorneFen.Utils
       internal static void Call(string method, string url, Dictionary<string, string> requestHeaders, byte[] binaryBody, out int statusCode, out byte[] binaryResponse, out Dictionary<string, string> responseHeaders)
       {
          WebRequest req = HttpWebRequest.Create(url);
-
-         HttpWebRequest httpWebRequest = (HttpWebRequest)req;
          req.Method = method;
 
          //Populate request headers to the request
          foreach (KeyValuePair<string, string> keyValuePair in requestHeaders)
          {
-            string key = keyValuePair.Key;
             req.Headers.Add(keyValuePair.Key, keyValuePair.Value);
          }
 
@@ -38,7 +35,7 @@ namespace NorneFen.Utils
             {
                // Sent in 1000-byte chunks with a flush after each one; the last read can be
                // shorter and only count bytes are written.
-               int count = data.Read(buffer, 0, 1000);   // read bytestream in chunks and forward immediately
+               int count = data.Read(buffer, 0, buffer.Length);   // read bytestream in chunks and forward immediately
                requestStream.Write(buffer, 0, count);
                requestStream.Flush();
             }

@@ -6,19 +6,19 @@ namespace NorneFen.Utils
 {
     public class JsonProcessor
     {
-        private readonly string jSONstring;
+        private readonly string jsonString;
         private int pointer;
         private bool isQuoted;
 
-        public JsonProcessor(string jSONstring)
+        public JsonProcessor(string jsonString)
         {
-            this.jSONstring = jSONstring;
+            this.jsonString = jsonString;
         }
 
-        public static DpObject GetObjectFromJSON(string JSONstring)
+        public static DpObject GetObjectFromJSON(string jsonString)
         {
-            if (JSONstring.Equals("")) return null;
-            JsonProcessor processor = new JsonProcessor(JSONstring);
+            if (jsonString.Equals("")) return null;
+            JsonProcessor processor = new JsonProcessor(jsonString);
             if ("{".Equals(processor.GetToken()))
             {
                 return processor.ParseObject();
@@ -26,10 +26,10 @@ namespace NorneFen.Utils
             return null;
         }
 
-        public static DpArray GetArrayFromJSON(string JSONstring)
+        public static DpArray GetArrayFromJSON(string jsonString)
         {
-            if (JSONstring.Equals("")) return null;
-            JsonProcessor processor = new JsonProcessor(JSONstring);
+            if (jsonString.Equals("")) return null;
+            JsonProcessor processor = new JsonProcessor(jsonString);
             if ("[".Equals(processor.GetToken()))
             {
                 return processor.ParseArray();
@@ -118,17 +118,17 @@ namespace NorneFen.Utils
 
         private string GetToken()
         {
-            if (pointer >= jSONstring.Length) return null;
+            if (pointer >= jsonString.Length) return null;
 
             StringBuilder current = new StringBuilder();
             char[] separators = new char[] { '{', '}', '[', ']', ',', ':' };
-            char ch = jSONstring[pointer];
+            char ch = jsonString[pointer];
 
             while (char.IsWhiteSpace(ch))
             {
                 pointer++;
-                if (pointer == jSONstring.Length) return null;
-                ch = jSONstring[pointer];
+                if (pointer == jsonString.Length) return null;
+                ch = jsonString[pointer];
             }
 
             isQuoted = false;
@@ -139,11 +139,11 @@ namespace NorneFen.Utils
                 pointer++;
                 do
                 {
-                    ch = jSONstring[pointer];
+                    ch = jsonString[pointer];
                     if (ch == '\\')
                     {
                         pointer++;
-                        ch = jSONstring[pointer];
+                        ch = jsonString[pointer];
                         if (ch == '"')
                             current.Append(ch);
                         if (ch == 't')
@@ -160,7 +160,7 @@ namespace NorneFen.Utils
                             current.Append('\f');
                         if (ch == 'u')
                         {
-                            current.Append((char)Convert.ToInt32(jSONstring.Substring(pointer + 1, 4), 16));
+                            current.Append((char)Convert.ToInt32(jsonString.Substring(pointer + 1, 4), 16));
                             pointer += 4;
                         }
                     }
@@ -175,7 +175,7 @@ namespace NorneFen.Utils
                     }
                     pointer++;
                 }
-                while (pointer != jSONstring.Length);
+                while (pointer != jsonString.Length);
             }
             else if (separators.Contains(ch))
             {
@@ -188,8 +188,8 @@ namespace NorneFen.Utils
                 while (!char.IsWhiteSpace(ch) && !separators.Contains(ch))
                 {
                     pointer++;
-                    if (pointer == jSONstring.Length) return current.ToString().Trim();
-                    ch = jSONstring[pointer];
+                    if (pointer == jsonString.Length) return current.ToString().Trim();
+                    ch = jsonString[pointer];
                     if (!separators.Contains(ch)) current.Append(ch);
                 }
                 return current.ToString().Trim();
