@@ -19,7 +19,7 @@ namespace CalbeTra.BusinessLogic
                 Directory.CreateDirectory(path);
             }
 
-            using StreamWriter w = File.AppendText(Path.Combine(path, $"Log.txt"));
+            using StreamWriter w = File.AppendText(Path.Combine(path, "Log.txt"));
             // "hh" is a 12-hour clock, so the appended AM/PM marker is what tells morning from
             // evening lines.
             w.WriteLine("{0}: *** {1} *** {2}.{3} - {4}", DateTime.Now.ToString("dd-MM-yyyy hh:mm:ss.tt"), Enum.GetName(typeof(LogType), logType), type, method, message);

@@ -14,7 +14,7 @@ namespace CalbeTra.Controls
 
         public bool IsReadOnly
         {
-            get { return (bool)base.GetValue(IsReadOnlyProperty); }
+            get { return (bool)GetValue(IsReadOnlyProperty); }
             set
             {
                 // Locking hides the tick mark and shows the ReadOnly overlay; the background
@@ -24,14 +24,14 @@ namespace CalbeTra.Controls
                     Checked.Visibility = Visibility.Hidden;
                     ReadOnly.Visibility = Visibility.Visible;
 
-                    base.SetValue(IsReadOnlyProperty, value);
+                    SetValue(IsReadOnlyProperty, value);
                 }
                 else
                 {
                     Checked.Visibility = Visibility.Visible;
                     ReadOnly.Visibility = Visibility.Hidden;
 
-                    base.SetValue(IsReadOnlyProperty, value);
+                    SetValue(IsReadOnlyProperty, value);
                 }
             }
         }
@@ -48,8 +48,8 @@ namespace CalbeTra.Controls
 
         public Brush BackgroundChecked
         {
-            get { return (Brush)base.GetValue(BackgroundCheckedpProperty); }
-            set { base.SetValue(BackgroundCheckedpProperty, value); }
+            get { return (Brush)GetValue(BackgroundCheckedProperty); }
+            set { SetValue(BackgroundCheckedProperty, value); }
         }
 
         /// <summary>
@@ -57,13 +57,13 @@ namespace CalbeTra.Controls
         /// is set.
         /// </summary>
         public static readonly DependencyProperty
-          BackgroundCheckedpProperty = DependencyProperty.Register(nameof(BackgroundChecked),
+          BackgroundCheckedProperty = DependencyProperty.Register(nameof(BackgroundChecked),
              typeof(Brush), typeof(FancyCheckbox), new PropertyMetadata(Brushes.Transparent));
 
 
         public bool IsChecked
         {
-            get { return (bool)base.GetValue(IsCheckedProperty); }
+            get { return (bool)GetValue(IsCheckedProperty); }
             // Visuals change only in this setter; setting IsCheckedProperty through SetValue or a
             // binding leaves the mark and background unchanged.
             set
@@ -73,14 +73,14 @@ namespace CalbeTra.Controls
                     Checked.Visibility = Visibility.Visible;
                     border_background.Visibility = Visibility.Visible;
 
-                    base.SetValue(IsCheckedProperty, value);
+                    SetValue(IsCheckedProperty, value);
                 }
                 else
                 {
                     Checked.Visibility = Visibility.Hidden;
                     border_background.Visibility = Visibility.Hidden;
 
-                    base.SetValue(IsCheckedProperty, value);
+                    SetValue(IsCheckedProperty, value);
                 }
             }
         }

@@ -12,16 +12,13 @@ namespace CalbeTra.Helpers
         {
             if (token == null) { return false; }
 
-            var handler = new JwtSecurityToken(token);
-            DateTime validdate = handler.ValidTo;
-            return DateTime.UtcNow < validdate;
+            var jwtToken = new JwtSecurityToken(token);
+            return DateTime.UtcNow < jwtToken.ValidTo;
         }
 
         public Tuple<bool, string, string> CheckToken(string username, string password, string url, string token, string appId, string osVersion, string computerName)
         {
-            Tuple<bool, string, string> result = SendCredentialToEdex(username, password, url, token, osVersion, computerName, appId);
-
-            return result;
+            return SendCredentialToEdex(username, password, url, token, osVersion, computerName, appId);
         }
 
         public Tuple<bool, string, string> SendCredentialToEdex(string email, string password, string url, string token, string osVersion, string computerName, string appId)

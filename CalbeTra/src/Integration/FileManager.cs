@@ -28,7 +28,7 @@ namespace CalbeTra.Integration
             model.Name = doc.fileName;
             model.StatusType = ConvertIntegerToStatusType(doc.statusCode);
             model.StatusMessage = doc.statusMsg;
-            model.SenderOrReceiver = odlazni == true ? doc.receiverName : doc.senderName;
+            model.SenderOrReceiver = odlazni ? doc.receiverName : doc.senderName;
             model.DocumentNumber = doc.docNo;
             model.Type = ConvertIntegerToDocumentType(doc.docType);
             model.Sent = doc.sent == 1;
@@ -70,15 +70,15 @@ namespace CalbeTra.Integration
             {
                 switch (docType)
                 {
-                    case 380:
+                    case (int)DocType.ComericalInvoice:
                         return DocType.ComericalInvoice;
-                    case 381:
+                    case (int)DocType.CreditNote:
                         return DocType.CreditNote;
-                    case 383:
+                    case (int)DocType.BookDebt:
                         return DocType.BookDebt;
-                    case 384:
+                    case (int)DocType.CorrectedInvoice:
                         return DocType.CorrectedInvoice;
-                    case 386:
+                    case (int)DocType.PrepaidInvoice:
                         return DocType.PrepaidInvoice;
                 }
             }
@@ -98,7 +98,7 @@ namespace CalbeTra.Integration
             string pdfFilesFolder = outgoingfilesFolder + "\\" + Strings.Pdf + "\\";
             string incomingublFilesFolder = baseFolderPath + "\\Dolazni dokumenti\\" + Strings.IncomingUBL;
             string incomingConvertedFilesFolder = baseFolderPath + "\\Dolazni dokumenti\\" + Strings.IncomingUser;
-            #region Crate folders 
+            #region Create folders
             CreateFoldersIfDontExist(outgoingfilesFolder, succFilesFolder, errorFilesFolder, convertedFilesFolder, processingFilesFolder);
             CreateFoldersIfDontExist(incomingublFilesFolder, incomingConvertedFilesFolder, pdfFilesFolder);
             File.SetAttributes(processingFilesFolder, FileAttributes.Hidden);
@@ -121,27 +121,27 @@ namespace CalbeTra.Integration
         {
             try
             {
-                var pathDrektop = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
-                if (File.Exists(Path.Combine(pathDrektop, "SEF_Dolazni.lnk")))
+                var desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+                if (File.Exists(Path.Combine(desktopPath, "SEF_Dolazni.lnk")))
                 {
                     return;
                 }
 
-                if (File.Exists(Path.Combine(pathDrektop, "SEF_Odlazni.lnk")))
+                if (File.Exists(Path.Combine(desktopPath, "SEF_Odlazni.lnk")))
                 {
                     return;
                 }
 
                 WshShell shell = new();
-                IWshShortcut shortcut = (IWshShortcut)shell.CreateShortcut(Path.Combine(pathDrektop, "SEF_Dolazni.lnk"));
-                shortcut.IconLocation = Path.Combine(Environment.CurrentDirectory, "doc_in.ico");
-                shortcut.TargetPath = incomingFolderPath;
-                shortcut.Save();
+                IWshShortcut incomingShortcut = (IWshShortcut)shell.CreateShortcut(Path.Combine(desktopPath, "SEF_Dolazni.lnk"));
+                incomingShortcut.IconLocation = Path.Combine(Environment.CurrentDirectory, "doc_in.ico");
+                incomingShortcut.TargetPath = incomingFolderPath;
+                incomingShortcut.Save();
 
-                IWshShortcut shortcut1 = (IWshShortcut)shell.CreateShortcut(Path.Combine(pathDrektop, "SEF_Odlazni.lnk"));
-                shortcut1.IconLocation = Path.Combine(Environment.CurrentDirectory, "doc_out.ico");
-                shortcut1.TargetPath = outgoingFolderPath;
-                shortcut1.Save();
+                IWshShortcut outgoingShortcut = (IWshShortcut)shell.CreateShortcut(Path.Combine(desktopPath, "SEF_Odlazni.lnk"));
+                outgoingShortcut.IconLocation = Path.Combine(Environment.CurrentDirectory, "doc_out.ico");
+                outgoingShortcut.TargetPath = outgoingFolderPath;
+                outgoingShortcut.Save();
             }
             catch (Exception e)
             {

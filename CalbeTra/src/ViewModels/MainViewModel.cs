@@ -11,7 +11,7 @@ namespace CalbeTra.ViewModels
         public delegate void LoginEventAction(DpSettings setting);
         public event LoginEventAction LoginEvent;
 
-        public delegate void DashboardEventAction(DpSettings dpSettngs);
+        public delegate void DashboardEventAction(DpSettings settings);
         public event DashboardEventAction DashboardEvent;
 
         public MainViewModel()
@@ -58,8 +58,7 @@ namespace CalbeTra.ViewModels
             {
                 SetProperty(ref loginErrorMessage, value);
 
-                var visible = string.IsNullOrEmpty(value) ? 0 : 1;
-                LoginErrorVisibility = visible != 0;
+                LoginErrorVisibility = !string.IsNullOrEmpty(value);
             }
         }
 
@@ -90,15 +89,14 @@ namespace CalbeTra.ViewModels
         }
         #endregion
 
-        #region Methodss
+        #region Methods
 
         private void Login(object passwordBox)
         {
             if (settings == null)
                 settings = DataManager.GetSettings();
 
-            PasswordBox PasswordBox = (PasswordBox)passwordBox;
-            var result = DataManager.Login(Email, PasswordBox.Password, RememberMe, settings);
+            var result = DataManager.Login(Email, ((PasswordBox)passwordBox).Password, RememberMe, settings);
             settings = DataManager.GetSettings();
             if (result == string.Empty && settings != null)
             {

@@ -7,8 +7,8 @@ namespace CalbeTra.ViewModels
 {
     public class RejectionReasonViewModel : BaseViewModel
     {
-        public delegate void CloseWindowEvenAction();
-        public event CloseWindowEvenAction CloseWindowEvent;
+        public delegate void CloseWindowEventAction();
+        public event CloseWindowEventAction CloseWindowEvent;
 
         public RejectionReasonViewModel(BusinessLogic.Models.DocumentModel document)
         {
