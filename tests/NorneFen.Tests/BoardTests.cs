@@ -77,7 +77,7 @@ public class BoardTests : IDisposable
         Assert.StartsWith("id\tsefId\tdocType\tdocNo\t", File.ReadAllText(tsv));
 
         board.SetConfig(settings);
-        Drop("inv.xml", TestData.Invoice("E1-1", StandInServer.Prva.Pib, StandInServer.Druga.Pib));
+        Drop("inv.xml", TestData.Invoice("INV-11", StandInServer.Prva.Pib, StandInServer.Druga.Pib));
         Assert.Equal(200, WaitForDocuments(1)[0].statusCode);
 
         // without a folder for sent files no file manager starts, and the board still restarts
@@ -90,13 +90,13 @@ public class BoardTests : IDisposable
     {
         StartBoard(StandInServer.Prva, 1, 1);
         var (prva, druga) = (StandInServer.Prva.Pib, StandInServer.Druga.Pib);
-        Drop("valid.xml", TestData.Invoice("E2-1", prva, druga));
-        Drop("foreign.xml", TestData.Invoice("E2-2", druga, prva));
-        Drop("olddate.xml", TestData.Invoice("E2-3", prva, druga, "2020-01-02"));
-        Drop("plain.txt", Plain("E2-4", prva, druga));
+        Drop("valid.xml", TestData.Invoice("INV-21", prva, druga));
+        Drop("foreign.xml", TestData.Invoice("INV-22", druga, prva));
+        Drop("olddate.xml", TestData.Invoice("INV-23", prva, druga, "2020-01-02"));
+        Drop("plain.txt", Plain("INV-24", prva, druga));
         Drop("junk.txt", "nothing to read here");
         var docs = WaitForDocuments(5);
-        Drop("later.xml", TestData.Invoice("E2-6", prva, druga));
+        Drop("later.xml", TestData.Invoice("INV-26", prva, druga));
         docs = WaitForDocuments(6).OrderBy(d => d.fileName).ToList();
 
         var byName = docs.ToDictionary(d => d.fileName.Split(' ')[0]);
@@ -126,8 +126,8 @@ public class BoardTests : IDisposable
     public void DocumentsLeftUnsentAreSentLater()
     {
         var board = StartBoard(StandInServer.Prva, 0, 0);
-        Drop("ready.xml", TestData.Invoice("E3-1", StandInServer.Prva.Pib, StandInServer.Druga.Pib));
-        Drop("plain.txt", Plain("E4-1", StandInServer.Prva.Pib, StandInServer.Druga.Pib));
+        Drop("ready.xml", TestData.Invoice("INV-31", StandInServer.Prva.Pib, StandInServer.Druga.Pib));
+        Drop("plain.txt", Plain("INV-41", StandInServer.Prva.Pib, StandInServer.Druga.Pib));
         WaitForDocuments(2);
         var rows = board.dpDbManager.SelectList("OdlazniDokumentUBL").Cast<OdlazniDokumentUBL>().ToList();
         var ready = rows.Single(r => r.dokument.fileName.StartsWith("ready"));
@@ -142,9 +142,9 @@ public class BoardTests : IDisposable
         Assert.Equal(500, ready.dokument.statusCode);
         DpControlBoard.Settings.AutoSendToSEF = 1;
         var refused = settings.ProcessedFolder + "refused.xml";
-        File.WriteAllText(refused, TestData.Invoice("E2-7", StandInServer.Prva.Pib, StandInServer.Druga.Pib));
+        File.WriteAllText(refused, TestData.Invoice("INV-27", StandInServer.Prva.Pib, StandInServer.Druga.Pib));
         board.dpFileManager.ProcessFilePool(new DpFilePool(new[] { refused }));
-        var unknown = ((OdlazniDokumentUBL)board.dpDbManager.SelectList("OdlazniDokumentUBL", "docNo='E2-7'").Single()).dokument;
+        var unknown = ((OdlazniDokumentUBL)board.dpDbManager.SelectList("OdlazniDokumentUBL", "docNo='INV-27'").Single()).dokument;
         Assert.Equal((500, "Nepoznata greška"), (unknown.statusCode, unknown.statusMsg));
         board.dpSEFHandler = handler;
 
