@@ -4,7 +4,6 @@ using Microsoft.Data.Sqlite;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Text;
 
 namespace NorneFen
 {
@@ -85,12 +84,10 @@ namespace NorneFen
                 dbConnection = new SqliteConnection("Data Source=" + fileName);
                 dbConnection.Open();
                 Samples = databaseConfiguration.GetArray("Samples");
-                StringBuilder stringBuilder = new StringBuilder();
                 foreach (DpObject item in Samples)
                 {
                     var dpEntity = (DpEntity)(item.GetValue("Instance"));
                     new SqliteCommand(dpEntity.GetCreateQuery(), dbConnection).ExecuteNonQuery();
-                    stringBuilder.AppendLine(dpEntity.GetCreateQuery());
                     
                 }
                 File.SetAttributes(fileName, FileAttributes.Hidden);
